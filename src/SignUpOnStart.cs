@@ -1,0 +1,21 @@
+using UnityEngine;
+using ZenriRo.MPShooter;
+using ZenriRo.MPShooter.Server;
+
+public class SignUpOnStart : MonoBehaviour
+{
+    public string defaultName = "Player";
+    public string defaultLogin = "user@example.com";
+    public bool useSystemNameForNickName = true;
+
+    // Use this for initialization
+    void Start()
+    {
+        string name = defaultName;
+        if (useSystemNameForNickName)
+            name = SystemInfo.deviceName;
+
+        if (!GameServer.isSignedIn)
+            GetPlayerRegion.GetRegion(region => GameServer.SignUp(name, defaultLogin, "password", region, null, null), true);
+    }
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+
+public class SimpleOnJoinSpawner : UnityEngine.MonoBehaviour
+{
+  public SimpleOnJoinSpawner.SpawnInfo[] spawns;
+
+  public void OnJoinedRoom()
+  {
+    foreach (SimpleOnJoinSpawner.SpawnInfo spawn in this.spawns)
+    {
+      // Entries lacking a prefab or spawn point are skipped; the network spawn goes by the
+      // prefab's name.
+      if ((Object) spawn.prefab != (Object) null && (Object) spawn.spawnPoint != (Object) null)
+        PhotonNetwork.Instantiate(((Object) spawn.prefab).name, spawn.spawnPoint.position, spawn.spawnPoint.rotation, 0);
+    }
+  }
+
+  [System.Serializable]
+  public class SpawnInfo
+  {
+    public GameObject prefab;
+    public Transform spawnPoint;
+  }
+}

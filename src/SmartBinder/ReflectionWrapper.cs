@@ -1,0 +1,6 @@
+namespace SmartBinder
+{
+    public class ReflectionWrapper
+    {
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using SmartBinder.Unity;
+
+namespace SmartBinder.Unity.DFGUI
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    public class BindToButtonClickAttribute : BindTargetGameObjectAttribute, IBindActionAttribute
+    {
+        /// <summary>
+        /// The method must match the dfButton Click event handler.
+        /// </summary>
+        private SubscribeToEventAttribute _internalSTEA = new SubscribeToEventAttribute("Click");
+
+        public BindToButtonClickAttribute(params string[] gameObjectNames)
+            :  base(
+                typeof(dfButton),
+                     false,
+                     gameObjectNames)
+        {
+        }
+
+        public IBindAction[] CreateBindActions(SmartMVBinder owner, object[] targetViewObjects, 
+            object modelObject, System.Reflection.MemberInfo modelMemberInfo, Action<string> errorLogCallback)
+        {
+            return _internalSTEA.CreateBindActions(owner, targetViewObjects, modelObject, modelMemberInfo, errorLogCallback);
+        }
+
+        public IBindAction CreateBindAction(SmartMVBinder owner, object targetViewObject, 
+            object modelObject, System.Reflection.MemberInfo modelMemberInfo, Action<string> errorLogCallback)
+        {
+            return _internalSTEA.CreateBindAction(owner, targetViewObject, modelObject, modelMemberInfo, errorLogCallback);
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using SmartBinder.Unity;
+
+namespace SmartBinder.Unity.DFGUI
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    public class BindToButtonEventAttribute : BindTargetGameObjectAttribute, IBindActionAttribute
+    {
+        private SubscribeToEventAttribute _internalSTEA;
+
+        /// <summary>
+        /// The named event must be declared on dfButton.
+        /// </summary>
+        public BindToButtonEventAttribute(string eventName, params string[] gameObjectNames)
+            :  
+            base(typeof(dfButton),
+                 false,
+                 gameObjectNames)
+        {
+                _internalSTEA = new SubscribeToEventAttribute(eventName);
+        }
+
+        public IBindAction[] CreateBindActions(SmartMVBinder owner, object[] targetViewObjects, 
+            object modelObject, System.Reflection.MemberInfo modelMemberInfo, Action<string> errorLogCallback)
+        {
+            return _internalSTEA.CreateBindActions(owner, targetViewObjects, modelObject, modelMemberInfo, errorLogCallback);
+        }
+
+        public IBindAction CreateBindAction(SmartMVBinder owner, object targetViewObject, 
+            object modelObject, System.Reflection.MemberInfo modelMemberInfo, Action<string> errorLogCallback)
+        {
+            return _internalSTEA.CreateBindAction(owner, targetViewObject, modelObject, modelMemberInfo, errorLogCallback);
+        }
+    }
+}
