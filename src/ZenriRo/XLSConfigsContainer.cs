@@ -573,11 +573,11 @@ namespace ZenriRo
             }
 
 
-            // Bindings are rebuilt for each sheet. Only public fields declared on the type itself
-            // are filled, not inherited ones. A field without a column keeps its default value.
+            // Bindings are rebuilt for each sheet. Public fields of the type and of its base types
+            // are filled. A field without a column keeps its default value.
             _columnsDataActions.Clear();
 
-            FieldInfo[] typeFields = _currentSheetType.GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+            FieldInfo[] typeFields = _currentSheetType.GetFields(BindingFlags.Public | BindingFlags.Instance);
 
             foreach (FieldInfo typeField in typeFields)
             {
