@@ -45,7 +45,7 @@ namespace ZenriRo.MPShooter.Server
 
 		// common functions
 
-		public static void SignUp (string name, string login, string password, string region, Action<ServerResponseCreateUser> onSuccess, Action<string> onError)
+		public static void SignUp (string name, string login, string password, string region, Action<ServerResponseCreateUser> onSuccess = null, Action<string> onError = null)
 		{
 			name = FixName (name);
 			var sign = Sign (name + login + password); // productSign = sign(param1 + param2 + param3 + ... + serverKey1);
@@ -66,7 +66,7 @@ namespace ZenriRo.MPShooter.Server
 			SendRequest<ServerResponseCreateUser> ("CreateUser", form, successAction, onError);
 		}
 
-		public static void Rename (string name, Action<ServerResponseCreateUser> onSuccess, Action<string> onError)
+		public static void Rename (string name, Action<ServerResponseCreateUser> onSuccess = null, Action<string> onError = null)
 		{
 			if (!CheckSigned ("Rename", onError))
 				return;
@@ -102,7 +102,7 @@ namespace ZenriRo.MPShooter.Server
 			SendRequest<ServerResponseGetServerVersion>("GetServerVersion", null, onSuccess, onError);
 		}
 
-		public static void SubmitSave (string xml, Action<ServerResponseSaveFile> onSuccess, Action<string> onError)
+		public static void SubmitSave (string xml, Action<ServerResponseSaveFile> onSuccess = null, Action<string> onError = null)
 		{
 			if (!CheckSigned ("SubmitSave", onError))
 				return;
@@ -116,7 +116,7 @@ namespace ZenriRo.MPShooter.Server
 			SendRequest<ServerResponseSaveFile>("SubmitSaveFile", form, onSuccess, onError);
 		}
 
-		public static void GetSave (Action<ServerResponseGetSaveFile> onSuccess, Action<string> onError)
+		public static void GetSave (Action<ServerResponseGetSaveFile> onSuccess = null, Action<string> onError = null)
 		{
 			if (!CheckSigned ("GetSave", onError))
 				return;;
@@ -143,7 +143,7 @@ namespace ZenriRo.MPShooter.Server
 			SendRequest<ServerResponseUpdateEnergy>("UpdateEnergyResource", form, onSuccess, onError);
 		}
 
-		public static void GetWinReward (Action<ServerResponseGetWinReward > onSuccess, Action<string> onError)
+		public static void GetWinReward (Action<ServerResponseGetWinReward > onSuccess = null, Action<string> onError = null)
 		{
 			if (!CheckSigned ("GetWinReward", onError))
 				return;
@@ -156,7 +156,7 @@ namespace ZenriRo.MPShooter.Server
 			SendRequest<ServerResponseGetWinReward>("GetWinReward", form, onSuccess, onError);
 		}
 
-		public static void SubmitScores (int scores, Action<ServerResponseScores> onSuccess, Action<string> onError)
+		public static void SubmitScores (int scores, Action<ServerResponseScores> onSuccess = null, Action<string> onError = null)
 		{
 
 			if (!CheckSigned ("SubmitScores", onError))
@@ -204,7 +204,7 @@ namespace ZenriRo.MPShooter.Server
 
 		// IAP part
 
-		public static void ValidateIAP (string bundleId, string sandbox, string reciept, Action<ServerResponseIAPValidation> onSuccess, Action<string> onError)
+		public static void ValidateIAP (string bundleId, string sandbox, string reciept, Action<ServerResponseIAPValidation> onSuccess = null, Action<string> onError = null)
 		{
 			if (!CheckSigned ("ValidateIAP", onError))
 				return;
@@ -224,7 +224,7 @@ namespace ZenriRo.MPShooter.Server
 			SendRequest<ServerResponseIAPValidation> ("IAP_Validate", form, onSuccess, onError);
 		}
 
-		public static void GetIAPValues(Action<ServerResponseIAPValues> onSuccess, Action<string> onError)
+		public static void GetIAPValues(Action<ServerResponseIAPValues> onSuccess = null, Action<string> onError = null)
 		{
 			var key = "IAPValues";
 			var sign = Sign (key);

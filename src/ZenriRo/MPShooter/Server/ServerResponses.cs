@@ -5,7 +5,7 @@ namespace ZenriRo.MPShooter.Server
 {
     #region Base
 
-		[XmlType("response")]
+		[XmlRoot("response")]
 		public class BaseServerResponse
 		{
 				[XmlAttribute("error")]
