@@ -1,0 +1,8 @@
+namespace ZenriRo.MPShooter
+{
+    public enum ErrorCode
+    {
+        OK,
+        NotEnoughItems,
+    }
+}
