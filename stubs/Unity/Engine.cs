@@ -378,6 +378,17 @@ namespace UnityEngine
 
         // ---- types ----
 
+        static bool assembliesLoaded;
+
+        /// <summary>The game's scripts may not be loaded yet when a level names them.</summary>
+        static void LoadProjectAssemblies()
+        {
+            if (assembliesLoaded) return;
+            assembliesLoaded = true;
+            foreach (var dll in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+                try { Assembly.Load(AssemblyName.GetAssemblyName(dll)); } catch (Exception) { }
+        }
+
         static readonly Dictionary<string, Type> typeCache = new Dictionary<string, Type>();
 
         /// <summary>A component type by full or short name, from every loaded assembly.</summary>
@@ -385,6 +396,7 @@ namespace UnityEngine
         {
             Type t;
             if (typeCache.TryGetValue(name, out t)) return t;
+            LoadProjectAssemblies();
             var all = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
                 .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(x => x != null).ToArray(); } });
             t = all.FirstOrDefault(x => x.FullName == name) ?? all.FirstOrDefault(x => x.Name == name && typeof(Component).IsAssignableFrom(x)) ?? all.FirstOrDefault(x => x.Name == name);

@@ -1,0 +1,30 @@
+// The start's typed commands.
+using System;
+using UnityEngine;
+
+static class Commands
+{
+    /// <summary>Runs one typed command; false on quit.</summary>
+    public static bool Run(string line, ref float waitUntil)
+    {
+        var parts = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+        if (parts.Length == 0) return true;
+        string arg = parts.Length > 1 ? parts[1] : "";
+        switch (parts[0])
+        {
+            case "quit":
+                return false;
+            case "wait":
+                waitUntil = Time.time + float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture);
+                break;
+            case "key":
+                var k = arg.Split(' ');
+                Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), k[0], true), k.Length < 2 || k[1] == "down");
+                break;
+            default:
+                Console.WriteLine("commands: screen, click NAME, type NAME TEXT, key KEY down|up, join NAME, wait SECONDS, quit");
+                break;
+        }
+        return true;
+    }
+}
