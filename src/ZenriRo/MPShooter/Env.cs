@@ -83,7 +83,7 @@ namespace ZenriRo.MPShooter
 						IAPController.Init (success => {
 								Debug.Log ("Unibill initialized: " + success);
 								IAPController.LoadIAPValues (loadUser, err => loadUser ());
-						}, timeOut: 10.0f);
+						}, timeout: 10.0f);
 				}
 
 				static void OnIAPSuccessMsgBox (IAPEntry iap, string currency, int amount)
