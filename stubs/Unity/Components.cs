@@ -19,6 +19,7 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
+        public float duration = 1;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
@@ -50,10 +51,16 @@ namespace UnityEngine
     {
         public string text = "";
         public Color color = Color.white;
+        public float characterSize = 1;
     }
+
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public class Camera : Behaviour
     {
+        public float fieldOfView = 60;
+        public float aspect = 16 / 9f;
+        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public float orthographicSize = 5;
         public float depth;
         public int cullingMask = -1;
