@@ -1,5 +1,6 @@
 using UnityEngine;
 using ZenriRo;
+using MPShooter = ZenriRo.MPShooter;
 
 public class FlagTextureSprite : MonoBehaviour {
 	private dfTextureSprite _textureSprite;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using ZenriRo;
+using MPShooter = ZenriRo.MPShooter;
 
 public class TestUISpawner : MonoBehaviour {
 	// Use this for initialization

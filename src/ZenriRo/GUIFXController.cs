@@ -6,7 +6,7 @@ namespace ZenriRo
 	public class GUIFXController : MonoBehaviour
 	{
 		
-		public static void ShowHitFX(Action onFXEnded)
+		public static void ShowHitFX(Action onFXEnded = null)
 		{
 			BaseGUIFX hitFX = InstantinateFX("GUIFX/HitFX");
 			// Start has not run yet for the new instance and playback waits a further frame, so

@@ -72,7 +72,7 @@ namespace ZenriRo
 		/// <param name="text">Text.</param>
 		/// <param name="onOK">On O.</param>
 		/// <param name="nok">Nok.</param>
-		public static PopupWindow ShowYesNoPopup(string text, Action onOK, Action nok)
+		public static PopupWindow ShowYesNoPopup(string text, Action onOK, Action nok = null)
 		{
 			// try instantinate popup
 			PopupWindow popup  = InstantinatePopUp("PopUps/YesNoPopup");	
@@ -97,7 +97,7 @@ namespace ZenriRo
 			return ShowInputTextPopup(caption, string.Empty, 20, onOK, nok);
 		}
 
-		public static InputTextPopupWindow ShowInputTextPopup(string caption, string defaultInput, int maxLength, Action<string> onOK, Action nok)
+		public static InputTextPopupWindow ShowInputTextPopup(string caption, string defaultInput, int maxLength, Action<string> onOK, Action nok = null)
 		{
 			// try instantinate popup
 			InputTextPopupWindow popup  = InstantinatePopUp("PopUps/InputTextPopup") as InputTextPopupWindow;
@@ -143,7 +143,7 @@ namespace ZenriRo
 	        return popup;
 		}
 
-		public static NotEnoughtPopupWindow ShowEnergyNotEnoughPopup(Action onBuy, Action onAds, Action nok)
+		public static NotEnoughtPopupWindow ShowEnergyNotEnoughPopup(Action onBuy, Action onAds, Action nok = null)
 		{
 				// try instantinate popup
 			NotEnoughtPopupWindow popup  = InstantinatePopUp("PopUps/NotEnoughtEnergyPopup") as NotEnoughtPopupWindow;
@@ -179,7 +179,7 @@ namespace ZenriRo
 	        return popup;
 		}
 
-		public static LootPopupWindow ShowLootPopup(int xpBarStart, int xpBarEnd, int xpCurrent, int xpAddition, int scAddition, Action onOK)
+		public static LootPopupWindow ShowLootPopup(int xpBarStart, int xpBarEnd, int xpCurrent, int xpAddition, int scAddition, Action onOK = null)
 		{
 				// try instantinate popup
 			LootPopupWindow popup  = InstantinatePopUp("PopUps/LootPopup") as LootPopupWindow;
