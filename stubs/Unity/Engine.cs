@@ -40,7 +40,11 @@ namespace UnityEngine
             Input.Reset();
             Resources.ClearCache();
             Physics.LoadLayers();
+            if (initialized != null) initialized();
         }
+
+        /// <summary>Raised at the end of Init, for other stand-ins that keep state in this process.</summary>
+        public static event Action initialized;
 
         static string FindProjectRoot()
         {

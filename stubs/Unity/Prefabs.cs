@@ -106,7 +106,7 @@ namespace UnityEngine
             if (v.ValueKind == JsonValueKind.Object)
             {
                 JsonElement r;
-                if (v.TryGetProperty("ref", out r)) return AsType(find(r.GetString()), type, "ref " + r.GetString());
+                if (v.TryGetProperty("ref", out r)) { JsonElement t; return AsType(find(r.GetString()), v.TryGetProperty("type", out t) ? Engine.FindType(t.GetString()) : type, "ref " + r.GetString()); }
                 if (v.TryGetProperty("res", out r))
                 {
                     bool component = typeof(Component).IsAssignableFrom(type);
