@@ -195,13 +195,14 @@ namespace ZenriRo.MPShooter
 				AttachItem (item);
 			}
 			
-			// The slot's entry object is reused, so the weapon must be captured before it is
+			// The slot's entry object is reused, so the old weapon is captured before it is
 			// replaced.
+			var oldWeapon = oldWeaponData.weapon;
 			_weaponsInSlots [(int)slot].weapon = item;
 
-            OnWeaponChanged(slot, oldWeaponData.weapon, item);
+            OnWeaponChanged(slot, oldWeapon, item);
 
-			return oldWeaponData.weapon;
+			return oldWeapon;
 		}
 
 		// Возвращает предмет из указанного слота

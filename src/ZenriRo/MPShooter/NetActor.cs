@@ -217,7 +217,7 @@ namespace ZenriRo.MPShooter
             {
                 _baseCfg    = charCfg;
                 SetCurConfig(_baseCfg.Clone() as PlayerCharCfg);
-                _destructible.Reset();
+                _destructible.Reset(false);
             }
         }
         
@@ -344,7 +344,7 @@ namespace ZenriRo.MPShooter
                 string transformName = string.Empty;
                 switch(_customEquipmentCfg.slot)
                 {
-                     case CustomEquipmentCfg.Slots.HeadSlot:
+                     case CustomEquipmentCfg.Slots.Hat:
                      transformName = "Head";
                      break;
                 }

@@ -168,7 +168,7 @@ namespace ZenriRo.MPShooter
             onAffectRemoved(complexAffect);
         }
 
-        public BaseComplexWeaponAffect AddAffect(ComplexWeaponAffectCfg affectCfg, float multiplier, AffectHitInfo hitInfo, Action onAffectRemovedAction)
+        public BaseComplexWeaponAffect AddAffect(ComplexWeaponAffectCfg affectCfg, float multiplier, AffectHitInfo hitInfo, Action onAffectRemovedAction = null)
         {
             if (affectCfg == null)
                 return null;
