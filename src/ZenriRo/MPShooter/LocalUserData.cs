@@ -242,7 +242,11 @@ namespace ZenriRo.MPShooter
 
         public void ApplyIAP(IAPEntry iap, string currency, int amount)
         {
-            ApplyCurrency(currency == "energy" ? IAPEntry.CurrencyType.Energy : IAPEntry.CurrencyType.Coins, amount);
+            // The entry may be null; the server's currency name tells what was bought.
+            if (currency == "coins")
+                ApplyCurrency(IAPEntry.CurrencyType.Coins, amount);
+            else if (currency == "energy")
+                ApplyCurrency(IAPEntry.CurrencyType.Energy, amount);
         }
 
         public void ApplyAdReward(IAPEntry.CurrencyType currency, int amount)
