@@ -32,7 +32,7 @@ public static partial class PhotonNetwork
         return p;
     }
 
-    /// <summary>Instantiates a Resources prefab owned by the remote player (not mine here).</summary>
+    /// <summary>Instantiates a Resources prefab owned by the remote player (not mine here); player null: a scene object, as a remote master client makes.</summary>
     public static GameObject InstantiateAs(PhotonPlayer player, string prefabName, Vector3 position, Quaternion rotation, int group, object[] data)
     {
         return Spawn(player, prefabName, position, rotation, data);
@@ -61,5 +61,11 @@ public partial class PhotonView
     public void RPCAs(PhotonPlayer sender, string methodName, PhotonTargets target, params object[] parameters)
     {
         Send(sender, methodName, target, null, parameters);
+    }
+
+    /// <summary>An RPC sent by a remote player to one player (runs here when that is the local player).</summary>
+    public void RPCAs(PhotonPlayer sender, string methodName, PhotonPlayer targetPlayer, params object[] parameters)
+    {
+        Send(sender, methodName, PhotonTargets.All, targetPlayer, parameters);
     }
 }
