@@ -6,11 +6,11 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-public enum ConnectionState { Disconnected, Connecting, Connected, Disconnecting }
+public enum ConnectionState { Disconnected, Connecting, Connected }
 public enum PeerState { PeerCreated, ConnectingToMasterserver, ConnectedToMaster, JoinedLobby, Joining, Joined, Disconnected }
-public enum DisconnectCause { ExceptionOnConnect, DisconnectByServer, InternalReceiveException }
+public enum DisconnectCause { ExceptionOnConnect }
 public enum LobbyType { Default, SqlLobby }
-public enum MatchmakingMode { FillRoom, SerialMatching, RandomMatching }
+public enum MatchmakingMode { SerialMatching }
 public enum PhotonTargets { All, Others, MasterClient }
 
 public class TypedLobby
@@ -25,8 +25,6 @@ public class TypedLobby
 
 public class RoomOptions
 {
-    public bool isVisible = true;
-    public bool isOpen = true;
     public int maxPlayers;
     public ExitGames.Client.Photon.Hashtable customRoomProperties;
     public string[] customRoomPropertiesForLobby;
@@ -58,8 +56,6 @@ public class Room
         this.name = name;
         this.lobby = lobby;
         maxPlayers = o.maxPlayers;
-        open = o.isOpen;
-        visible = o.isVisible;
         propertiesListedInLobby = o.customRoomPropertiesForLobby ?? new string[0];
         customProperties = new ExitGames.Client.Photon.Hashtable();
         if (o.customRoomProperties != null) customProperties.Merge(o.customRoomProperties);
