@@ -17,6 +17,16 @@ static class Commands
             case "wait":
                 waitUntil = Time.time + float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture);
                 break;
+            case "screen":
+                Console.Write(dfHost.Screen());
+                break;
+            case "click":
+                if (!dfHost.Click(arg)) Console.WriteLine("no shown, enabled control " + arg);
+                break;
+            case "type":
+                var t = arg.Split(new[] { ' ' }, 2);
+                if (!dfHost.Type(t[0], t.Length > 1 ? t[1] : "")) Console.WriteLine("no shown, enabled textbox " + t[0]);
+                break;
             case "key":
                 var k = arg.Split(' ');
                 Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), k[0], true), k.Length < 2 || k[1] == "down");
