@@ -343,7 +343,7 @@ namespace UnityEngine
                 try { more = top.MoveNext(); }
                 catch (Exception e) { Debug.LogException(e); more = false; co.stack.Clear(); }
                 if (co.done) return;
-                if (!more) { co.stack.Pop(); continue; }
+                if (!more) { if (co.stack.Count > 0) co.stack.Pop(); continue; }
                 object y = top.Current;
                 if (y is IEnumerator) { co.stack.Push((IEnumerator)y); continue; }
                 co.waitingOn = y;
