@@ -23,6 +23,8 @@ namespace UnityEngine
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
+        public int particleCount { get; private set; }
+        public void Emit(int count) { particleCount += count; }
     }
 
     public class AudioSource : Behaviour

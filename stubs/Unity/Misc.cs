@@ -47,6 +47,13 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Editor gizmos: plain, nothing is drawn.</summary>
+    public static class Gizmos
+    {
+        public static Color color;
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+    }
+
     public enum RuntimePlatform { LinuxPlayer, Android, IPhonePlayer, WindowsEditor }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
