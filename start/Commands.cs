@@ -19,9 +19,14 @@ static class Commands
                 break;
             case "screen":
                 Console.Write(dfHost.Screen());
+                foreach (var drawn in GUI.drawn) Console.WriteLine(drawn);
                 break;
             case "click":
-                if (!dfHost.Click(arg)) Console.WriteLine("no shown, enabled control " + arg);
+                if (GUI.drawn.Contains("[button] " + arg)) GUI.Press(arg);
+                else if (!dfHost.Click(arg)) Console.WriteLine("no shown, enabled control " + arg);
+                break;
+            case "join":
+                if (PhotonNetwork.AddRemotePlayer(arg) == null) Console.WriteLine("not in a room");
                 break;
             case "type":
                 var t = arg.Split(new[] { ' ' }, 2);
