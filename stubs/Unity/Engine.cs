@@ -24,7 +24,7 @@ namespace UnityEngine
         public static string projectRoot;
         public static string loadedLevel { get; private set; }
 
-        class InvokeEntry { public MonoBehaviour target; public string method; public float time; public float repeat; }
+        class InvokeEntry { public MonoBehaviour target; public string method; public double time; public float repeat; }
 
         /// <summary>Starts a fresh engine: empty scene, time 0, the data path for PlayerPrefs.</summary>
         public static void Init(string persistentDataPath, string root = null)
@@ -35,7 +35,7 @@ namespace UnityEngine
             projectRoot = root ?? FindProjectRoot();
             Application.persistentDataPath = persistentDataPath;
             Directory.CreateDirectory(persistentDataPath);
-            Time.time = 0; Time.deltaTime = 0; Time.frameCount = 0;
+            Time.now = 0; Time.deltaTime = 0; Time.frameCount = 0;
             PlayerPrefs.Load();
             Input.Reset();
             Resources.ClearCache();
@@ -61,7 +61,7 @@ namespace UnityEngine
         public static void Step(float dt)
         {
             Time.deltaTime = dt;
-            Time.time += dt;
+            Time.now += dt;
             Time.frameCount++;
             WWW.WaitPending();
             Physics.UpdateTriggers();
@@ -320,7 +320,7 @@ namespace UnityEngine
             object w = co.waitingOn;
             if (w is WaitForEndOfFrame) return !endOfFrame;
             if (endOfFrame) return true;
-            if (w is WaitForSeconds) return Time.time < co.resumeTime - 1e-5f;
+            if (w is WaitForSeconds) return Time.now < co.resumeTime;
             if (w is YieldInstruction) return ((YieldInstruction)w).keepWaiting;
             return false;
         }
@@ -347,7 +347,7 @@ namespace UnityEngine
                 object y = top.Current;
                 if (y is IEnumerator) { co.stack.Push((IEnumerator)y); continue; }
                 co.waitingOn = y;
-                if (y is WaitForSeconds) co.resumeTime = Time.time + ((WaitForSeconds)y).seconds;
+                if (y is WaitForSeconds) co.resumeTime = Time.now + ((WaitForSeconds)y).seconds;
                 return;
             }
             if (co.stack.Count == 0) { co.done = true; coroutines.Remove(co); }
@@ -357,7 +357,7 @@ namespace UnityEngine
 
         internal static void AddInvoke(MonoBehaviour target, string method, float time, float repeat)
         {
-            invokes.Add(new InvokeEntry { target = target, method = method, time = Time.time + time, repeat = repeat });
+            invokes.Add(new InvokeEntry { target = target, method = method, time = Time.now + time, repeat = repeat });
         }
 
         internal static void CancelInvoke(MonoBehaviour target, string method)
@@ -372,7 +372,7 @@ namespace UnityEngine
 
         static void RunInvokes()
         {
-            foreach (var i in invokes.Where(x => x.time <= Time.time + 1e-5f).ToList())
+            foreach (var i in invokes.Where(x => x.time <= Time.now).ToList())
             {
                 if (i.target == null) { invokes.Remove(i); continue; }
                 if (i.repeat > 0) i.time += i.repeat; else invokes.Remove(i);

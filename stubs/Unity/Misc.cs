@@ -15,7 +15,8 @@ namespace UnityEngine
 {
     public static class Time
     {
-        public static float time { get; internal set; }
+        internal static double now;
+        public static float time { get { return (float)now; } }
         public static float deltaTime { get; internal set; }
         public static int frameCount { get; internal set; }
         public static float timeScale = 1;

@@ -314,7 +314,7 @@ namespace UnityEngine
         internal string methodName;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitingOn;
-        internal float resumeTime;
+        internal double resumeTime;
         internal bool done;
         internal override bool keepWaiting { get { return !done; } }
     }
