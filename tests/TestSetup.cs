@@ -1,4 +1,11 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using ServerStandIn;
 using UnityEngine;
 using Xunit;
 
@@ -7,11 +14,48 @@ using Xunit;
 
 static class TestSetup
 {
-    /// <summary>A fresh engine with an empty data folder of its own.</summary>
+    /// <summary>A fresh engine with an empty data folder of its own, and the game's static state as at a start.</summary>
     public static string FreshEngine()
     {
+        ResetGameStatics();
         string dir = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
         Engine.Init(dir);
         return dir;
+    }
+
+    static List<KeyValuePair<FieldInfo, object>> initialStatics;
+
+    /// <summary>Every static of the game's own code back to its value at the first start, as in a new process:
+    /// objects the statics hold are made anew (collections with their first contents).</summary>
+    static void ResetGameStatics()
+    {
+        if (initialStatics == null)
+        {
+            var types = typeof(ZenriRo.MPShooter.Env).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters).ToList();
+            foreach (var t in types) RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+            initialStatics = types.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Where(f => !f.IsLiteral && !f.IsInitOnly && !f.DeclaringType.Name.StartsWith("<") && !f.DeclaringType.FullName.Contains("+<"))
+                .Select(f => new KeyValuePair<FieldInfo, object>(f, Copy(f.GetValue(null)))).ToList();
+        }
+        foreach (var s in initialStatics) s.Key.SetValue(null, Copy(s.Value));
+    }
+
+    static object Copy(object v)
+    {
+        if (v == null || v is string || v is Type || v is Delegate || v.GetType().IsValueType) return v;
+        var type = v.GetType();
+        if (type.GetConstructor(Type.EmptyTypes) == null) return v;
+        var copy = Activator.CreateInstance(type);
+        if (v is IDictionary) foreach (DictionaryEntry e in (IDictionary)v) ((IDictionary)copy).Add(e.Key, e.Value);
+        else if (v is IList) foreach (var e in (IList)v) ((IList)copy).Add(e);
+        return copy;
+    }
+
+    /// <summary>Starts the game as the start does (level Boot) against the given server, and runs it to the main menu.</summary>
+    public static void BootToMenu(GameServerStandIn server)
+    {
+        WWW.proxy = server == null ? "http://127.0.0.1:9" : server.url;
+        Engine.LoadLevelNow("Boot");
+        Assert.True(Engine.RunUntil(() => dfHost.Find("MainUI") != null, 60), "the main menu did not show");
     }
 }
