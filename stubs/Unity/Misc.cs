@@ -15,7 +15,8 @@ namespace UnityEngine
 {
     public static class Time
     {
-        public static float time { get; internal set; }
+        internal static double now;
+        public static float time { get { return (float)now; } }
         public static float deltaTime { get; internal set; }
         public static int frameCount { get; internal set; }
         public static float timeScale = 1;
@@ -45,6 +46,13 @@ namespace UnityEngine
             var cb = Application.logMessageReceived;
             if (cb != null) cb(text, "", type);
         }
+    }
+
+    /// <summary>Editor gizmos: plain, nothing is drawn.</summary>
+    public static class Gizmos
+    {
+        public static Color color;
+        public static void DrawLine(Vector3 from, Vector3 to) { }
     }
 
     public enum RuntimePlatform { LinuxPlayer, Android, IPhonePlayer, WindowsEditor }
