@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Advertisements;
 using Xunit;
-using ZenriRo;
 using ZenriRo.MPShooter;
 
 public class AdsTests
@@ -18,28 +17,25 @@ public class AdsTests
     }
 
     [Fact]
-    public void OnlyAFinishedVideoRewardsOneEnergy()
+    public void OnlyAFinishedVideoGivesTheUserOneEnergy()
     {
         TestSetup.FreshEngine();
-        var rewards = new List<string>();
-        Action<string, string, int> onReward = (network, item, amount) => rewards.Add(item + " " + amount);
-        AdsController.onAdsReward += onReward;
-        try
+        using (var server = ServerStandIn.GameServerStandIn.Start())
         {
-            AdsController.Init(); // the Ads/InitUnityAds prefab initialises Unity Ads on its Start
-            Engine.Step(0.05f);
-            foreach (var result in new[] { ShowResult.Skipped, ShowResult.Failed, ShowResult.Finished })
+            TestSetup.BootToMenu(server); // Env.Init: AdsController.Init, its prefab initialises Unity Ads
+            int before = Env.localUser.energy;
+            var log = CaptureLog(() =>
             {
-                Advertisement.testResult = result;
-                Assert.True(AdsController.ShowVideoAd());
-            }
+                foreach (var result in new[] { ShowResult.Skipped, ShowResult.Failed, ShowResult.Finished })
+                {
+                    Advertisement.testResult = result;
+                    Assert.True(IAPController.ShowVideoAd());
+                }
+            });
+            Assert.Equal(before + 1, Env.localUser.energy);
+            Assert.Single(log, "GA design ad:UntiyAds:energy 1");
+            WWW.proxy = null;
         }
-        finally
-        {
-            AdsController.onAdsReward -= onReward;
-            Advertisement.testResult = ShowResult.Finished;
-        }
-        Assert.Equal(new[] { "energy 1" }, rewards);
     }
 
     [Fact]

@@ -25,13 +25,13 @@ static class TestSetup
 
     static List<KeyValuePair<FieldInfo, object>> initialStatics;
 
-    /// <summary>Every static of the game's own code back to its value at the first start, as in a new process:
+    /// <summary>Every static of the game's own code (and of the billing and ads stand-ins it subscribes to) back to its value at the first start, as in a new process:
     /// objects the statics hold are made anew (collections with their first contents).</summary>
     static void ResetGameStatics()
     {
         if (initialStatics == null)
         {
-            var types = typeof(ZenriRo.MPShooter.Env).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters).ToList();
+            var types = new[] { typeof(ZenriRo.MPShooter.Env).Assembly, typeof(Unibill.Unibiller).Assembly }.SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters).ToList();
             foreach (var t in types) RuntimeHelpers.RunClassConstructor(t.TypeHandle);
             initialStatics = types.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 .Where(f => !f.IsLiteral && !f.IsInitOnly && !f.DeclaringType.Name.StartsWith("<") && !f.DeclaringType.FullName.Contains("+<"))
