@@ -294,6 +294,7 @@ namespace ZenriRo
 				void Update()
 				{
 						ExitOnError();
+						if (!enabled) return; // stopped on an error: the failed file is not saved as the revision's
 
 						if (_revisionDownloader != null)
 						if (string.IsNullOrEmpty(_revisionDownloader.error) && _revisionDownloader.isDone && !_revisionChecked)

@@ -1,7 +1,9 @@
 // Stand-in for the game's server: an ASP.NET Core program on 127.0.0.1 answering by path (whatever the Host,
 // so the game reaches it through a proxy setting): <Method>.php -> ServerState, /cfgs/uploads/<file>[.sha]
-// -> the bundled configs, country.php -> the region look-up.
+// -> the bundled configs, /configs/Revision.txt (or /configs/) -> the configs' revision meta page and
+// /configs/<file> -> the configs beside it, country.php -> the region look-up.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -63,7 +65,12 @@ namespace ServerStandIn
         {
             var path = context.Request.Path.Value ?? string.Empty;
             var name = path.Substring(path.LastIndexOf('/') + 1);
-            if (path.StartsWith("/cfgs/uploads/"))
+            if (path.StartsWith("/configs/") && (name == "" || name == "Revision.txt"))
+            {
+                await context.Response.WriteAsync(string.Format(CultureInfo.InvariantCulture, "Revision:{0}\nMinVersion:{1}\n", state.configsRevision, state.minAppVersion));
+                return;
+            }
+            if (path.StartsWith("/cfgs/uploads/") || path.StartsWith("/configs/"))
             {
                 var sha = name.EndsWith(".sha");
                 var file = Path.Combine(configsFolder, sha ? name.Substring(0, name.Length - 4) : name);

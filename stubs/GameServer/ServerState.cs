@@ -29,6 +29,8 @@ namespace ServerStandIn
         public TimeSpan clockOffset = TimeSpan.Zero; // tests move the server's clock forward with this
         public string serverVersion = "1.0";
         public float serverVersionIndex = 1;
+        public int configsRevision = 1; // the configs' meta page: their revision and the oldest app version that may use them
+        public float minAppVersion = 1;
         public readonly List<Pack> packs = new List<Pack>
         {
             new Pack { bundleId = "coins_pack_1", currency = "coins", amount = 1000 },
