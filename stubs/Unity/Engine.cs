@@ -31,7 +31,7 @@ namespace UnityEngine
         {
             foreach (var go in scene.ToList()) DestroyNow(go);
             scene.Clear(); awoken.Clear(); started.Clear(); coroutines.Clear(); invokes.Clear(); pendingDestroy.Clear();
-            pendingLevel = null; loadedLevel = null;
+            pendingLevel = null; loadedLevel = null; Application.quitRequested = false;
             projectRoot = root ?? FindProjectRoot();
             Application.persistentDataPath = persistentDataPath;
             Directory.CreateDirectory(persistentDataPath);
