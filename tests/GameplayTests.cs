@@ -12,7 +12,7 @@ public class GameplayTests
     static T Cfg<T>(string id) where T : class { return Env.configs.GetConfig<T>(id); }
 
     /// <summary>A room with the local player (Blue) and a remote one (Red); ground, level limits at ±10, a Blue spawn point.</summary>
-    static void Arena()
+    internal static void Arena()
     {
         TestSetup.FreshEngine();
         Env.configs.Load(string.Empty);
@@ -40,7 +40,7 @@ public class GameplayTests
         bob.teamId = 1;
     }
 
-    static NetActor SpawnLocal(string ability = "Bomb")
+    internal static NetActor SpawnLocal(string ability = "Bomb")
     {
         if (Env.localUser.inventory.ItemCount(Cfg<InventoryItemCfg>(ability)) == 0)
             Env.localUser.inventory.AddItem(ability, 1, true);
@@ -51,7 +51,7 @@ public class GameplayTests
     }
 
     /// <summary>The remote player's soldier, as its client instantiates it.</summary>
-    static NetActor SpawnRemote(float x)
+    internal static NetActor SpawnRemote(float x)
     {
         var go = PhotonNetwork.InstantiateAs(_remote, "BaseCharacters/BaseSoldier", new Vector3(x, 1, 0), Quaternion.identity, 0,
             new object[] { "Pistol_1", "Soldier", "TeamRed/generic_male", null, null });

@@ -44,7 +44,8 @@ public class dfControl : MonoBehaviour
         if (transform.parent != null) transform.SetParent(transform.parent, false);
     }
 
-    public dfGUIManager GetManager() { return GetComponentInParent<dfGUIManager>(); }
+    /// <summary>The manager above the control, or the scene's (a control being added is not parented yet when it is enabled).</summary>
+    public dfGUIManager GetManager() { return GetComponentInParent<dfGUIManager>() ?? FindObjectOfType<dfGUIManager>(); }
 
     /// <summary>A mouse click on the control: MouseDown, MouseUp, Click, then the OnClick message.</summary>
     internal void RaiseClick()
