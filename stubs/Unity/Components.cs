@@ -9,7 +9,10 @@ namespace UnityEngine
     public class Renderer : Component
     {
         [SerializeField] bool enabledFlag = true;
-        public Material material = new Material();
+        [SerializeField] Material shared = new Material();
+        [NonSerialized] Material own;
+        /// <summary>As in Unity: the renderer's own copy of its shared material, made on first use.</summary>
+        public Material material { get { return own ?? (own = shared = new Material(shared)); } set { own = shared = value; } }
         public bool enabled { get { return enabledFlag; } set { enabledFlag = value; } }
     }
 

@@ -1,0 +1,82 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using ZenriRo;
+using ZenriRo.MPShooter;
+using G = GameplayTests;
+
+/// <summary>The soldier's name, indicators, shadow, animations and extra controls, in the arena of the gameplay tests.</summary>
+public class ComponentsTests
+{
+    static NetActor SpawnFriend(float x)
+    {
+        var cid = PhotonNetwork.AddRemotePlayer("Cid");
+        var player = new NetPlayer(cid);
+        player.teamId = 0;
+        var go = PhotonNetwork.InstantiateAs(cid, "BaseCharacters/BaseSoldier", new Vector3(x, 1, 0), Quaternion.identity, 0,
+            new object[] { "Pistol_1", "Soldier", "TeamBlue/generic_male", null, null });
+        Engine.Run(0.1f);
+        return go.GetComponent<NetActor>();
+    }
+
+    static Color? IndicatorColor(NetActor a)
+    {
+        var i = a.GetComponentInChildren<PlayerIndicator>();
+        return i == null ? (Color?)null : i.GetComponent<MeshRenderer>().material.color;
+    }
+
+    [Fact]
+    public void SoldierShowsItsNameInTeamColourItsSideAndItsShadowOnTheGround()
+    {
+        G.Arena();
+        var ann = NetPlayer.localPlayer;                      // nicks, as each client's matchmaking sets them
+        ann.name = "Ann";
+        var bob = new NetPlayer(PhotonNetwork.otherPlayers.Single());
+        bob.name = "Bob";
+        var me = G.SpawnLocal();
+        var foe = G.SpawnRemote(-5);
+        var friend = SpawnFriend(5);
+        Engine.Run(1f);
+
+        var myName = me.transform.Find("Name").GetComponent<TextMesh>();
+        var foeName = foe.transform.Find("Name").GetComponent<TextMesh>();
+        Assert.Equal("Ann", myName.text);
+        Assert.Equal(new Color(0, 0.4f, 1, 1), myName.color);
+        Assert.Equal("Bob", foeName.text);
+        Assert.Equal(new Color(1, 0.2f, 0.2f, 1), foeName.color);
+
+        Assert.Equal(Color.yellow, IndicatorColor(me));
+        Assert.Equal(Color.red, IndicatorColor(foe));
+        Assert.Null(IndicatorColor(friend));                 // showOnFriends is off on the soldier
+
+        var shadows = Engine.AllObjects().Where(g => g.name == "Shadow(Clone)").ToList();
+        Assert.Equal(3, shadows.Count);
+        Assert.Contains(shadows, s => s.transform.position == new Vector3(-5, 0.05f, 0));
+        PhotonNetwork.Destroy(foe.gameObject);
+        Engine.Run(0.2f);
+        Assert.Equal(2, Engine.AllObjects().Count(g => g.name == "Shadow(Clone)"));
+    }
+
+    [Fact]
+    public void EnemyIndicatorsPointAtEachEnemyHideNearItAndGoWithIt()
+    {
+        G.Arena();
+        var far = G.SpawnRemote(-9);
+        var me = G.SpawnLocal();
+        var near = G.SpawnRemote(3);
+        SpawnFriend(8);
+        Engine.Run(0.5f);
+
+        var indicators = me.GetComponentsInChildren<EnemyIndicator>();
+        Assert.Equal(2, indicators.Length);
+        Assert.Empty(far.GetComponentsInChildren<EnemyIndicator>());    // only the local soldier's
+        var toFar = indicators.Single(i => i.targetTransform == far.transform);
+        Assert.True(toFar.indicatorMesh.enabled);
+        Assert.True(toFar.transform.forward.x < -0.99f);
+        Assert.False(indicators.Single(i => i.targetTransform == near.transform).indicatorMesh.enabled);
+
+        PhotonNetwork.Destroy(far.gameObject);
+        Engine.Run(0.1f);
+        Assert.Same(near.transform, me.GetComponentsInChildren<EnemyIndicator>().Single().targetTransform);
+    }
+}
