@@ -79,4 +79,80 @@ public class ComponentsTests
         Engine.Run(0.1f);
         Assert.Same(near.transform, me.GetComponentsInChildren<EnemyIndicator>().Single().targetTransform);
     }
+
+    static string Animation(SimpleCharacterAnimationSwitcher switcher)
+    {
+        Engine.Step(0.05f);                                   // the input acts first
+        switcher.animator = new GameObject("animator").AddComponent<Animator>();
+        Engine.Step(0.05f);
+        return string.Join(",", new[] { "Run", "Idle", "Jump" }.Where(switcher.animator.GetBool));
+    }
+
+    [Fact]
+    public void SoldierAnimatesIdleRunAndJumpFromItsMovement()
+    {
+        G.Arena();
+        var switcher = G.SpawnLocal().GetComponent<SimpleCharacterAnimationSwitcher>();
+        Engine.Run(1f);
+        Assert.Equal("Idle", Animation(switcher));
+        Input.SetKey(KeyCode.RightArrow, true);
+        Assert.Equal("Run", Animation(switcher));
+        Input.SetKey(KeyCode.RightArrow, false);
+        Engine.Run(0.5f);
+        Input.SetKey(KeyCode.UpArrow, true);
+        Assert.Equal("Jump", Animation(switcher));
+        Input.SetKey(KeyCode.UpArrow, false);
+        Engine.Run(0.4f);
+        Assert.Equal("Run", Animation(switcher));             // falling
+        Engine.Run(1f);
+        Assert.Equal("Idle", Animation(switcher));
+    }
+
+    [Fact]
+    public void GamePadMovesTheSoldierByItsAxesOrTheHUDsJoystick()
+    {
+        G.Arena();
+        var me = G.SpawnLocal();
+        me.gameObject.AddComponent<PlayerGamePad>();
+        Engine.Run(1f);
+        float x = me.transform.position.x;
+        Input.SetAxis("AimHorizontal", 1);
+        Engine.Run(0.5f);
+        Input.SetAxis("AimHorizontal", 0);
+        Engine.Run(0.5f);
+        Assert.True(me.transform.position.x > x + 1);
+
+        x = me.transform.position.x;
+        Env.gui.battleHUD.Show();
+        var pad = dfHost.Find("AimingPad").GetComponent<dfTouchJoystick>();
+        pad.Position = new Vector2(-0.8f, 0.3f);
+        Engine.Run(0.5f);
+        pad.Position = Vector2.zero;
+        Engine.Run(0.5f);
+        Assert.True(me.transform.position.x < x - 1);
+        Assert.Equal(0f, me.movementController.currentSpeed.x);
+    }
+
+    [Fact]
+    public void FireControlFiresWhileSpaceIsHeldOnItsOwnersSoldierOnly()
+    {
+        G.Arena();
+        var me = G.SpawnLocal();
+        var foe = G.SpawnRemote(-5);
+        int mine = 0, theirs = 0;
+        me.gameObject.AddComponent<FireControl>();
+        foe.gameObject.AddComponent<FireControl>();
+        me.GetWeapon(Actor.WeaponSlots.PrimaryWeapon).onProjectileLaunched += (w, p, t) => mine++;
+        foe.GetWeapon(Actor.WeaponSlots.PrimaryWeapon).onProjectileLaunched += (w, p, t) => theirs++;
+
+        Input.SetKey(KeyCode.Space, true);
+        Engine.Run(1.5f);
+        Input.SetKey(KeyCode.Space, false);
+        Engine.Run(0.2f);
+        int shots = mine;
+        Engine.Run(1f);
+        Assert.True(shots >= 2);
+        Assert.Equal(shots, mine);
+        Assert.Equal(0, theirs);
+    }
 }
