@@ -113,7 +113,6 @@ public class ComponentsTests
     {
         G.Arena();
         var me = G.SpawnLocal();
-        me.gameObject.AddComponent<PlayerGamePad>();
         Engine.Run(1f);
         float x = me.transform.position.x;
         Input.SetAxis("AimHorizontal", 1);
@@ -154,5 +153,80 @@ public class ComponentsTests
         Assert.True(shots >= 2);
         Assert.Equal(shots, mine);
         Assert.Equal(0, theirs);
+    }
+
+    [Fact]
+    public void HUDSpawnerShowsTheBattleHUDAndTestUISpawnerAlsoPopupsAndAChainedHitFX()
+    {
+        TestSetup.FreshEngine();
+        new GameObject("hud").AddComponent<HUDSpawner>();
+        Engine.Step(0.05f);
+        Assert.NotNull(dfHost.Find("HealthLabel"));
+        Env.gui.battleHUD.Close();
+        Engine.Step(0.05f);
+        Assert.Null(dfHost.Find("HealthLabel"));
+
+        new GameObject("ui").AddComponent<TestUISpawner>();
+        Engine.Step(0.05f);
+        Assert.NotNull(dfHost.Find("HealthLabel"));
+        Assert.Equal(new[] { "Test", "Test1" }, Object.FindObjectsOfType<PopupWindow>().Select(p => p.messageLabel.Text).OrderBy(t => t));
+        var first = Object.FindObjectsOfType<BaseGUIFX>().Single();
+        Engine.Run(0.6f);
+        var second = Object.FindObjectsOfType<BaseGUIFX>().Single();
+        Assert.NotSame(first, second);
+        Engine.Run(0.6f);
+        Assert.Empty(Object.FindObjectsOfType<BaseGUIFX>());
+    }
+
+    [Fact]
+    public void OnJoinSpawnerInstantiatesItsPrefabsAtTheirPointsOnJoiningARoom()
+    {
+        TestSetup.FreshEngine();
+        var point = new GameObject("point").transform;
+        point.position = new Vector3(2, 3, 0);
+        var prefab = new GameObject("FX/Shadow");           // PUN finds a prefab by its name in Resources
+        prefab.SetActive(false);
+        new GameObject("spawner").AddComponent<SimpleOnJoinSpawner>().spawns = new[] {
+            new SimpleOnJoinSpawner.SpawnInfo { prefab = prefab, spawnPoint = point },
+            new SimpleOnJoinSpawner.SpawnInfo { prefab = prefab } };
+        System.Func<GameObject[]> spawned = () => Engine.AllObjects().Where(g => g.name == "Shadow(Clone)").ToArray();
+
+        PhotonNetwork.ConnectUsingSettings("1");
+        Assert.True(Engine.RunUntil(() => PhotonNetwork.connectionStateDetailed == PeerState.JoinedLobby));
+        Assert.Empty(spawned());
+        PhotonNetwork.CreateRoom("r", new RoomOptions { maxPlayers = 2 }, null);
+        Assert.True(Engine.RunUntil(() => PhotonNetwork.room != null));
+        Assert.Equal(new Vector3(2, 3, 0), spawned().Single().transform.position);
+    }
+
+    [Fact]
+    public void SoundOnMePlaysWhileEnabledAndMutesTheMusic()
+    {
+        TestSetup.FreshEngine();
+        var go = new GameObject("alarm");
+        go.SetActive(false);
+        var sound = go.AddComponent<SpawnSoundOnMe>();
+        sound.soundName = "Sounds/LevelUp";
+        sound.fadeMusic = true;
+        go.SetActive(true);
+        Engine.Step(0.05f);
+        var source = go.GetComponent<AudioSource>();
+        Assert.True(source.isPlaying && source.loop);
+        Assert.NotNull(source.clip);
+        Assert.Equal(0f, SoundManager.musicVolume);
+
+        go.SetActive(false);
+        Assert.False(source.isPlaying);
+        Assert.Equal(1f, SoundManager.musicVolume);
+        go.SetActive(true);
+        Assert.True(source.isPlaying);
+        Assert.Equal(0f, SoundManager.musicVolume);
+        Assert.DoesNotContain(Engine.AllObjects(), g => g.name.StartsWith("SFX"));   // a 3D sound plays on the object itself
+    }
+
+    [Fact]
+    public void AndroidAppDetectorFindsNoAppOffAndroid()
+    {
+        Assert.False(AndroidAppDetector.IsAppInstalled("com.example.app"));
     }
 }
