@@ -236,6 +236,7 @@ public class UITests
         var manager = UnityEngine.Object.FindObjectOfType<dfGUIManager>();
         Assert.NotNull(manager);                                                   // made from UI/UIRoot
         var screen = manager.transform.GetChild(0).gameObject;
+        Assert.StartsWith("SkillsUI", screen.name);                               // MainUI/SkillsUI
         view.Show();
         Assert.Equal(1, manager.transform.childCount);
         Assert.True(screen.activeSelf);
