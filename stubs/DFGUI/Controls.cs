@@ -121,7 +121,7 @@ public class dfPanel : dfControl
 }
 
 [Flags]
-public enum dfSpriteFlip { None = 0, FlipHorizontal = 1, FlipVertical = 2 }
+public enum dfSpriteFlip { None = 0, FlipVertical = 2 }
 
 public class dfSprite : dfControl
 {
@@ -167,8 +167,6 @@ public class dfRichTextLabel : dfControl
 public class dfScrollPanel : dfControl
 {
     [SerializeField] protected Vector2 scrollPosition;
-
-    public Vector2 ScrollPosition { get { return scrollPosition; } set { scrollPosition = value; } }
 
     /// <summary>Instantiates the prefab as the panel's last child and returns its control.</summary>
     public dfControl AddPrefab(GameObject prefab)

@@ -22,7 +22,6 @@ namespace ServerStandIn
         public ServerState state = new ServerState();
         public string configsFolder; // Assets/Resources/Configs
         public string url { get; private set; }
-        public int port { get { return new Uri(url).Port; } }
         WebApplication _app;
 
         public static void Main(string[] args)

@@ -37,22 +37,6 @@ public static partial class PhotonNetwork
     {
         return Spawn(player, prefabName, position, rotation, data);
     }
-
-    /// <summary>The remote player leaves: on a later frame its objects go, then OnMasterClientSwitched (if it was master) and OnPhotonPlayerDisconnected.</summary>
-    public static void RemoveRemotePlayer(PhotonPlayer player)
-    {
-        if (room == null || player == null || player.isLocal || !room.players.Remove(player)) return;
-        var r = room;
-        bool wasMaster = r.masterId == player.ID;
-        if (wasMaster && r.players.Count > 0) r.masterId = r.players.Min(p => p.ID);
-        PhotonHandler.Post(() =>
-        {
-            foreach (var v in Object.FindObjectsOfType<PhotonView>().Where(x => x.instantiated && x.ownerId == player.ID))
-                Object.Destroy(v.gameObject);
-            if (wasMaster) Engine.Broadcast("OnMasterClientSwitched", r.master);
-            Engine.Broadcast("OnPhotonPlayerDisconnected", player);
-        });
-    }
 }
 
 public partial class PhotonView
@@ -61,11 +45,5 @@ public partial class PhotonView
     public void RPCAs(PhotonPlayer sender, string methodName, PhotonTargets target, params object[] parameters)
     {
         Send(sender, methodName, target, null, parameters);
-    }
-
-    /// <summary>An RPC sent by a remote player to one player (runs here when that is the local player).</summary>
-    public void RPCAs(PhotonPlayer sender, string methodName, PhotonPlayer targetPlayer, params object[] parameters)
-    {
-        Send(sender, methodName, PhotonTargets.All, targetPlayer, parameters);
     }
 }
