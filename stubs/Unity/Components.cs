@@ -25,7 +25,6 @@ namespace UnityEngine
         public float duration = 1;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
         public int particleCount { get; private set; }
         public void Emit(int count) { particleCount += count; }
     }
@@ -47,8 +46,6 @@ namespace UnityEngine
         public void SetTrigger(int id) { parameters[id] = true; }
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
         public void SetBool(int id, bool value) { parameters[id] = value; }
-        public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
-        public void SetFloat(string name, float value) { parameters[StringToHash(name)] = value; }
         public bool GetBool(string name) { object v; return parameters.TryGetValue(StringToHash(name), out v) && v is bool && (bool)v; }
     }
 
@@ -59,7 +56,7 @@ namespace UnityEngine
         public float characterSize = 1;
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, Depth = 3 }
 
     public class Camera : Behaviour
     {
@@ -85,7 +82,6 @@ namespace UnityEngine
     {
         public AndroidJavaObject(string className, params object[] args) { }
         public T Call<T>(string method, params object[] args) { return default(T); }
-        public void Call(string method, params object[] args) { }
         public T GetStatic<T>(string field) { return default(T); }
         public void Dispose() { }
     }

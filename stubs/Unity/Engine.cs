@@ -365,11 +365,6 @@ namespace UnityEngine
             invokes.RemoveAll(i => i.target == (object)target && (method == null || i.method == method));
         }
 
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            return invokes.Any(i => i.target == (object)target && (method == null || i.method == method));
-        }
-
         static void RunInvokes()
         {
             foreach (var i in invokes.Where(x => x.time <= Time.now).ToList())

@@ -19,21 +19,16 @@ namespace UnityEngine
         public static float time { get { return (float)now; } }
         public static float deltaTime { get; internal set; }
         public static int frameCount { get; internal set; }
-        public static float timeScale = 1;
-        static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-        public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Debug
     {
         /// <summary>Debug.isDebugBuild: the start's --debug.</summary>
         public static bool isDebugBuild { get; set; }
         public static void Log(object message) { Write(LogType.Log, message); }
-        public static void Log(object message, Object context) { Write(LogType.Log, message); }
         public static void LogWarning(object message) { Write(LogType.Warning, message); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
         public static void LogError(object message) { Write(LogType.Error, message); }
         public static void LogError(object message, Object context) { Write(LogType.Error, message); }
         public static void LogException(Exception e) { Write(LogType.Exception, e); }
@@ -55,8 +50,7 @@ namespace UnityEngine
         public static void DrawLine(Vector3 from, Vector3 to) { }
     }
 
-    public enum RuntimePlatform { LinuxPlayer, Android, IPhonePlayer, WindowsEditor }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -64,9 +58,7 @@ namespace UnityEngine
         public static LogCallback logMessageReceived;
         public static string persistentDataPath { get; internal set; }
         public static bool isPlaying { get { return true; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-        public static string loadedLevelName { get { return Engine.loadedLevel; } }
         public static bool quitRequested { get; internal set; }
         public static void Quit() { quitRequested = true; Debug.Log("Application.Quit"); }
         public static void LoadLevel(string name) { Engine.LoadLevel(name); }
@@ -180,10 +172,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, Backspace, Tab, Return, Escape, Space, UpArrow, DownArrow, RightArrow, LeftArrow,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        LeftShift, RightShift, LeftControl, RightControl, Mouse0, Mouse1
+        None, Space, UpArrow, DownArrow, RightArrow, LeftArrow
     }
 
     /// <summary>Keys and axes that the host sets.</summary>
@@ -202,7 +191,6 @@ namespace UnityEngine
         internal static void EndFrame() { down.Clear(); up.Clear(); }
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
-        public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
         public static float GetAxis(string name) { float v; return axes.TryGetValue(name, out v) ? v : 0; }
     }
@@ -216,7 +204,6 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static string deviceName { get { return Environment.MachineName; } }
-        public static string deviceUniqueIdentifier { get { return Environment.MachineName; } }
     }
 
     /// <summary>Form fields for a WWW post.</summary>
@@ -245,7 +232,6 @@ namespace UnityEngine
         public float progress { get { return isDone ? 1 : 0; } }
         public byte[] bytes { get { return data ?? new byte[0]; } }
         public string text { get { return data == null ? "" : Encoding.UTF8.GetString(data); } }
-        public Texture2D texture { get { return new Texture2D(64, 64); } }
         internal override bool keepWaiting { get { return !isDone; } }
 
         public WWW(string url) : this(url, (WWWForm)null) { }

@@ -16,7 +16,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask m) { return m.mask; }
         public static implicit operator LayerMask(int v) { return new LayerMask { mask = v }; }
         public static int NameToLayer(string name) { return names.Where(p => p.Value == name).Select(p => p.Key).DefaultIfEmpty(-1).First(); }
-        public static string LayerToName(int layer) { string n; return names.TryGetValue(layer, out n) ? n : ""; }
         public static int GetMask(params string[] layerNames) { return layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | 1 << l); }
 
         internal static void Load(string file)
@@ -37,7 +36,6 @@ namespace UnityEngine
         public Vector3 normal;
         public float distance;
         public Collider collider;
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     public class Collider : Component
@@ -45,7 +43,6 @@ namespace UnityEngine
         [SerializeField] bool enabledFlag = true;
         public bool isTrigger;
         public Vector3 center;
-        public bool enabled { get { return enabledFlag; } set { enabledFlag = value; } }
         internal bool Live { get { return enabledFlag && !destroyed && gameObject.activeInHierarchy; } }
         internal virtual Vector3 Closest(Vector3 p) { return transform.TransformPoint(center); }
         internal virtual bool RayHit(Vector3 origin, Vector3 dir, out float dist) { dist = 0; return false; }
