@@ -523,9 +523,9 @@ namespace ZenriRo.MPShooter
 			if(onTeamsFragsChanged != null) {
 				onTeamsFragsChanged(this);
 			}
-			if(cfg.scoreLimit > 0) {
-                if (GetProperty<int>(Properties.TeamBlueFrags, 0) >= cfg.scoreLimit || 
-                    GetProperty<int>(Properties.TeamRedFrags, 0) >= cfg.scoreLimit) {
+			if(cfg.fragLimit > 0) {
+                if (GetProperty<int>(Properties.TeamBlueFrags, 0) >= cfg.fragLimit || 
+                    GetProperty<int>(Properties.TeamRedFrags, 0) >= cfg.fragLimit) {
 					OnFragsLimit();
 				}
 			}
