@@ -25,8 +25,14 @@ static class Commands
                 if (GUI.drawn.Contains("[button] " + arg)) GUI.Press(arg);
                 else if (!dfHost.Click(arg)) Console.WriteLine("no shown, enabled control " + arg);
                 break;
+            case "press":
+                var pr = arg.Split(' ');
+                if (!dfHost.Press(pr[0], pr.Length < 2 || pr[1] == "down")) Console.WriteLine("no shown, enabled control " + pr[0]);
+                break;
             case "join":
-                if (PhotonNetwork.AddRemotePlayer(arg) == null) Console.WriteLine("not in a room");
+                var joined = PhotonNetwork.AddRemotePlayer(arg);
+                if (joined == null) Console.WriteLine("not in a room");
+                else joined.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "nick", arg } }); // as its client's Matchmaker does
                 break;
             case "type":
                 var t = arg.Split(new[] { ' ' }, 2);
@@ -37,7 +43,7 @@ static class Commands
                 Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), k[0], true), k.Length < 2 || k[1] == "down");
                 break;
             default:
-                Console.WriteLine("commands: screen, click NAME, type NAME TEXT, key KEY down|up, join NAME, wait SECONDS, quit");
+                Console.WriteLine("commands: screen, click NAME, press NAME down|up, type NAME TEXT, key KEY down|up, join NAME, wait SECONDS, quit");
                 break;
         }
         return true;

@@ -66,6 +66,13 @@ public class dfControl : MonoBehaviour
         if (strip != null) strip.SelectTab(this);
     }
 
+    /// <summary>The mouse button held down on the control (MouseDown) or let go (MouseUp).</summary>
+    internal void RaisePress(bool down)
+    {
+        var handler = down ? MouseDown : MouseUp;
+        if (handler != null) handler(this, new dfMouseEventArgs(this));
+    }
+
     /// <summary>What the control does itself when clicked (a checkbox toggles).</summary>
     protected virtual void OnClicked() { }
 

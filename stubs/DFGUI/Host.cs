@@ -57,6 +57,15 @@ public static class dfHost
         return true;
     }
 
+    /// <summary>Holds the mouse button down on the named control (down) or lets it go; false as for Click.</summary>
+    public static bool Press(string name, bool down)
+    {
+        var c = Find(name);
+        if (c == null || !Enabled(c)) return false;
+        c.RaisePress(down);
+        return true;
+    }
+
     /// <summary>Types the text into the named textbox (replacing its text; MaxLength holds).</summary>
     public static bool Type(string name, string text)
     {

@@ -55,6 +55,7 @@ namespace ZenriRo.MPShooter
             // Set the local player's team from the settings
             NetPlayer localPlayer = NetPlayer.localPlayer;
             localPlayer.teamMark = settings.teamMark;
+            localPlayer.name = Env.localUser.name;
 
             if (!PhotonNetwork.connected)
             {
