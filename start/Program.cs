@@ -29,11 +29,14 @@ static class Program
         var clock = System.Diagnostics.Stopwatch.StartNew();
         double next = 0;
         float waitUntil = 0;
+        int commandFrame = -1;
         while (!Application.quitRequested)
         {
             string cmd;
-            if (Time.time >= waitUntil && commands.TryTake(out cmd))
+            // one command a frame at most, as a user's taps come frames apart
+            if (Time.frameCount > commandFrame && Time.time >= waitUntil && commands.TryTake(out cmd))
             {
+                commandFrame = Time.frameCount;
                 Console.WriteLine("> " + cmd);
                 if (!Commands.Run(cmd, ref waitUntil)) break;
             }

@@ -14,11 +14,12 @@ using Xunit;
 
 static class TestSetup
 {
-    /// <summary>A fresh engine with an empty data folder of its own, and the game's static state as at a start.</summary>
-    public static string FreshEngine()
+    /// <summary>A fresh engine with an empty data folder of its own (or the given one: a restart), and the
+    /// game's static state as at a start.</summary>
+    public static string FreshEngine(string dir = null)
     {
         ResetGameStatics();
-        string dir = Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
+        dir = dir ?? Path.Combine(Path.GetTempPath(), "game-tests", Path.GetRandomFileName());
         Engine.Init(dir);
         return dir;
     }

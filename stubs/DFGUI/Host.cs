@@ -41,10 +41,12 @@ public static class dfHost
         return sb.ToString();
     }
 
-    /// <summary>The top-most shown control with that object name (a clone's "(Clone)" may be left out).</summary>
+    /// <summary>The top-most shown control with that object name (a clone's "(Clone)" may be left out),
+    /// else the top-most one showing that text (a list row's label, say).</summary>
     public static dfControl Find(string name)
     {
-        return VisibleControls().LastOrDefault(c => c.name == name || c.name == name + "(Clone)");
+        var shown = VisibleControls();
+        return shown.LastOrDefault(c => c.name == name || c.name == name + "(Clone)") ?? shown.LastOrDefault(c => c.HostText() == name);
     }
 
     /// <summary>Clicks the named control: MouseDown, MouseUp, Click and the OnClick message. False when

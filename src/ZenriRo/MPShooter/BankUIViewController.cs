@@ -45,6 +45,7 @@ namespace ZenriRo.MPShooter
 		private void Started()
 		{
         	PopUps.CloseLastWaitingPopup();
+			_selectedTab = BankTabs.Energy; // the strip shows Energy: list its packs, not the last visit's tab
 			_bankTabStrip.SelectedIndex = (int)BankTabs.Energy;
 			FillBankList();
 		}
