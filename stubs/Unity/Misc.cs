@@ -234,17 +234,19 @@ namespace UnityEngine
         public static string proxy = Environment.GetEnvironmentVariable("HTTP_PROXY");
         static HttpClient client;
         static string clientProxy;
-        static readonly List<Task> pending = new List<Task>();
+        static readonly List<WWW> pending = new List<WWW>();
 
         readonly Task task;
         byte[] data;
+        bool done;
 
         public string url { get; private set; }
-        public string error { get; private set; }
-        public bool isDone { get { return task.IsCompleted; } }
+        string failure;
+        public string error { get { return done ? failure : null; } }
+        public bool isDone { get { return done; } }
         public float progress { get { return isDone ? 1 : 0; } }
-        public byte[] bytes { get { return data ?? new byte[0]; } }
-        public string text { get { return data == null ? "" : Encoding.UTF8.GetString(data); } }
+        public byte[] bytes { get { return done && data != null ? data : new byte[0]; } }
+        public string text { get { return Encoding.UTF8.GetString(bytes); } }
         public Texture2D texture { get { return new Texture2D(64, 64); } }
         internal override bool keepWaiting { get { return !isDone; } }
 
@@ -254,7 +256,7 @@ namespace UnityEngine
             this.url = url;
             var content = form == null ? null : new FormUrlEncodedContent(form.fields);
             task = Send(form == null ? HttpMethod.Get : HttpMethod.Post, content);
-            lock (pending) pending.Add(task);
+            lock (pending) pending.Add(this);
         }
 
         static HttpClient Client()
@@ -275,17 +277,21 @@ namespace UnityEngine
             {
                 var response = await Client().SendAsync(new HttpRequestMessage(method, url) { Content = content }).ConfigureAwait(false);
                 data = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                if (!response.IsSuccessStatusCode) error = (int)response.StatusCode + " " + response.ReasonPhrase;
+                if (!response.IsSuccessStatusCode) failure = (int)response.StatusCode + " " + response.ReasonPhrase;
             }
-            catch (Exception e) { error = e.InnerException != null ? e.InnerException.Message : e.Message; }
+            catch (Exception e) { failure = e.InnerException != null ? e.InnerException.Message : e.Message; }
         }
 
-        /// <summary>The frame waits (a little, in real time) for requests in flight, so a local answer lands within a frame.</summary>
+        /// <summary>At the start of a frame: waits (a little, in real time) for requests in flight, so a local
+        /// answer lands within a frame; as in Unity, a request's state changes only between frames.</summary>
         internal static void WaitPending()
         {
-            Task[] tasks;
-            lock (pending) { pending.RemoveAll(t => t.IsCompleted); tasks = pending.ToArray(); }
-            if (tasks.Length > 0) Task.WaitAll(tasks, 10000);
+            WWW[] inFlight;
+            lock (pending) inFlight = pending.ToArray();
+            if (inFlight.Length == 0) return;
+            Task.WaitAll(inFlight.Select(w => w.task).ToArray(), 10000);
+            lock (pending)
+                foreach (var w in inFlight.Where(w => w.task.IsCompleted)) { w.done = true; pending.Remove(w); }
         }
 
         public void Dispose() { }
