@@ -58,5 +58,6 @@ static class TestSetup
         WWW.proxy = server == null ? "http://127.0.0.1:9" : server.url;
         Engine.LoadLevelNow("Boot");
         Assert.True(Engine.RunUntil(() => dfHost.Find("MainUI") != null, 60), "the main menu did not show");
+        Engine.Run(1); // the start-up's last answers (sign-up, energy) land
     }
 }
