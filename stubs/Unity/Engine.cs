@@ -65,11 +65,12 @@ namespace UnityEngine
             Time.frameCount++;
             WWW.WaitPending();
             Physics.UpdateTriggers();
-            foreach (var b in Behaviours()) if (!started.Contains(b) && awoken.Contains(b)) { started.Add(b); Call(b, "Start"); }
-            foreach (var b in Behaviours()) if (started.Contains(b)) Call(b, "Update");
+            // a behaviour that an earlier call in this phase disabled, deactivated or destroyed is skipped, as in Unity
+            foreach (var b in Behaviours()) if (!started.Contains(b) && awoken.Contains(b) && Live(b)) { started.Add(b); Call(b, "Start"); }
+            foreach (var b in Behaviours()) if (started.Contains(b) && Live(b)) Call(b, "Update");
             RunInvokes();
             ResumeCoroutines(false);
-            foreach (var b in Behaviours()) if (started.Contains(b)) Call(b, "LateUpdate");
+            foreach (var b in Behaviours()) if (started.Contains(b) && Live(b)) Call(b, "LateUpdate");
             GUI.Frame(Behaviours().Where(b => started.Contains(b)).ToList());
             ResumeCoroutines(true);
             Input.EndFrame();
@@ -97,8 +98,10 @@ namespace UnityEngine
         static List<MonoBehaviour> Behaviours()
         {
             return scene.Where(g => !g.destroyed && g.activeInHierarchy)
-                .SelectMany(g => g.components.OfType<MonoBehaviour>().Where(b => b.enabledFlag && !b.destroyed)).ToList();
+                .SelectMany(g => g.components.OfType<MonoBehaviour>().Where(Live)).ToList();
         }
+
+        static bool Live(MonoBehaviour b) { return b.enabledFlag && !b.destroyed && b.gameObject.activeInHierarchy; }
 
         // ---- the scene ----
 
@@ -319,7 +322,7 @@ namespace UnityEngine
         {
             object w = co.waitingOn;
             if (w is WaitForEndOfFrame) return !endOfFrame;
-            if (endOfFrame) return true;
+            if (endOfFrame || co.yieldFrame == Time.frameCount) return true; // null, seconds, WWW...: checked from the next frame on
             if (w is WaitForSeconds) return Time.now < co.resumeTime;
             if (w is YieldInstruction) return ((YieldInstruction)w).keepWaiting;
             return false;
@@ -347,6 +350,7 @@ namespace UnityEngine
                 object y = top.Current;
                 if (y is IEnumerator) { co.stack.Push((IEnumerator)y); continue; }
                 co.waitingOn = y;
+                co.yieldFrame = Time.frameCount;
                 if (y is WaitForSeconds) co.resumeTime = Time.now + ((WaitForSeconds)y).seconds;
                 return;
             }

@@ -269,6 +269,7 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitingOn;
         internal double resumeTime;
+        internal int yieldFrame;
         internal bool done;
         internal override bool keepWaiting { get { return !done; } }
     }
