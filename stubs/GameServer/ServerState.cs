@@ -11,7 +11,7 @@ namespace ServerStandIn
     {
         public class User
         {
-            public string id, name, login, password, region, save;
+            public string id, name, region, save;
             public int energy, maxEnergy;
             public DateTime refillStart;
         }
@@ -55,7 +55,7 @@ namespace ServerStandIn
             {
                 switch (method)
                 {
-                    case "CreateUser": return CreateUser(arg("name"), arg("login"), arg("password"), arg("region"));
+                    case "CreateUser": return CreateUser(arg("name"), arg("region"));
                     case "GetServerVersion": return Ok(new XElement("version", new XAttribute("versionString", serverVersion), new XAttribute("versionIndex", serverVersionIndex)));
                     case "GetIAPValues": return Ok(new XElement("iaps", packs.Select(p => new XElement("iap_entry",
                         new XAttribute("bundleId", p.bundleId), new XAttribute("amount", p.amount), new XAttribute("bonus", p.bonus),
@@ -100,9 +100,9 @@ namespace ServerStandIn
             }
         }
 
-        XElement CreateUser(string name, string login, string password, string region)
+        XElement CreateUser(string name, string region)
         {
-            var user = new User { id = (_nextId++).ToString(), name = name, login = login, password = password, region = region,
+            var user = new User { id = (_nextId++).ToString(), name = name, region = region,
                 energy = startEnergy, maxEnergy = maxEnergy, refillStart = now };
             _users[user.id] = user;
             return UserAnswer(user);

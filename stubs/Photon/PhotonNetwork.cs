@@ -11,7 +11,7 @@ public enum PeerState { PeerCreated, ConnectingToMasterserver, ConnectedToMaster
 public enum DisconnectCause { ExceptionOnConnect }
 public enum LobbyType { Default, SqlLobby }
 public enum MatchmakingMode { SerialMatching }
-public enum PhotonTargets { All, Others, MasterClient }
+public enum PhotonTargets { All, Others }
 
 public class TypedLobby
 {
@@ -200,7 +200,6 @@ public static partial class PhotonNetwork
             networkingPeer.AvailableRegions = new List<string> { "local" };
             networkingPeer.CloudRegion = "local";
             connectionStateDetailed = idleState = PeerState.ConnectedToMaster;
-            Engine.Broadcast("OnConnectedToPhoton");
             if (autoJoinLobby) EnterLobby(TypedLobby.Default);
             else Engine.Broadcast("OnConnectedToMaster");
         });
@@ -218,11 +217,8 @@ public static partial class PhotonNetwork
         PhotonHandler.Post(() =>
         {
             if (wasInRoom)
-            {
                 foreach (var v in UnityEngine.Object.FindObjectsOfType<PhotonView>().Where(x => x.instantiated))
                     UnityEngine.Object.Destroy(v.gameObject);
-                Engine.Broadcast("OnLeftRoom");
-            }
             Engine.Broadcast("OnDisconnectedFromPhoton");
         });
     }
@@ -259,7 +255,6 @@ public static partial class PhotonNetwork
             var r = new Room(name, options, inLobby);
             rooms[name] = r;
             EnterRoom(r);
-            Engine.Broadcast("OnCreatedRoom");
             Engine.Broadcast("OnJoinedRoom");
         });
         return true;

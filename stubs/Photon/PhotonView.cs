@@ -40,11 +40,8 @@ public partial class PhotonView : UnityEngine.MonoBehaviour
             return;
         }
         args = args ?? new object[0];
-        List<PhotonPlayer> receivers;
-        if (to != null) receivers = new List<PhotonPlayer> { to };
-        else if (target == PhotonTargets.MasterClient) receivers = new List<PhotonPlayer> { room.master };
-        else receivers = room.players.Where(p => target == PhotonTargets.All || p != sender).ToList();
-        foreach (var p in receivers.Where(p => p != null))
+        var receivers = to != null ? new List<PhotonPlayer> { to } : room.players.Where(p => target == PhotonTargets.All || p != sender).ToList();
+        foreach (var p in receivers)
         {
             if (p.isLocal) Execute(sender, methodName, args);
             else p.Receive(methodName, args);
