@@ -144,7 +144,7 @@ namespace UnityEngine
             try
             {
                 object r = m.Invoke(c, m.GetParameters().Length == 0 ? null : args);
-                if (r is IEnumerator && c is MonoBehaviour) StartCoroutine((MonoBehaviour)c, (IEnumerator)r, name);
+                if (r is IEnumerator && c is MonoBehaviour) StartCoroutine((MonoBehaviour)c, (IEnumerator)r);
             }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
             return true;
@@ -296,21 +296,14 @@ namespace UnityEngine
 
         // ---- coroutines ----
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) throw new ArgumentNullException("routine");
-            var co = new Coroutine { owner = owner, routine = routine, methodName = methodName ?? IteratorName(routine) };
+            var co = new Coroutine { owner = owner, routine = routine };
             co.stack.Push(routine);
             coroutines.Add(co);
             Advance(co);
             return co;
-        }
-
-        static string IteratorName(IEnumerator routine)
-        {
-            string n = routine.GetType().Name;
-            int a = n.IndexOf('<'), b = n.IndexOf('>');
-            return a >= 0 && b > a ? n.Substring(a + 1, b - a - 1) : n;
         }
 
         internal static void StopCoroutines(MonoBehaviour owner, Func<Coroutine, bool> which)

@@ -132,10 +132,9 @@ namespace UnityEngine
         static readonly Dictionary<Type, string[]> extensions = new Dictionary<Type, string[]>
         {
             { typeof(GameObject), new[] { ".prefab" } },
-            { typeof(TextAsset), new[] { ".bytes", ".txt", ".xml", ".json", ".csv" } },
-            { typeof(Texture2D), new[] { ".png", ".jpg" } },
-            { typeof(AudioClip), new[] { ".wav", ".ogg", ".mp3" } },
-            { typeof(Material), new[] { ".mat" } },
+            { typeof(TextAsset), new[] { ".bytes", ".txt" } },
+            { typeof(Texture2D), new[] { ".png" } },
+            { typeof(AudioClip), new[] { ".wav" } },
         };
 
         internal static void ClearCache() { cache.Clear(); }
@@ -162,11 +161,10 @@ namespace UnityEngine
 
         static Object LoadFile(string file, Type kind)
         {
-            if (kind == typeof(GameObject)) { var go = Prefabs.LoadPrefab(file); go.assetPath = file; return go; }
+            if (kind == typeof(GameObject)) return Prefabs.LoadPrefab(file);
             if (kind == typeof(TextAsset)) return new TextAsset { bytes = File.ReadAllBytes(file) };
             if (kind == typeof(Texture2D)) return new Texture2D(64, 64);
-            if (kind == typeof(AudioClip)) return new AudioClip { length = 1 };
-            return new Material();
+            return new AudioClip { length = 1 };
         }
     }
 
