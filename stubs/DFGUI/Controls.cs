@@ -8,11 +8,8 @@ using UnityEngine;
 public delegate void MouseEventHandler(dfControl control, dfMouseEventArgs mouseEvent);
 public delegate void PropertyChangedEventHandler<T>(dfControl control, T value);
 
-public class dfMouseEventArgs
-{
-    public dfControl Source { get; private set; }
-    public dfMouseEventArgs(dfControl source) { Source = source; }
-}
+/// <summary>The mouse event's details; the game's handlers read none of them.</summary>
+public class dfMouseEventArgs { }
 
 public class dfControl : MonoBehaviour
 {
@@ -50,7 +47,7 @@ public class dfControl : MonoBehaviour
     /// <summary>A mouse click on the control: MouseDown, MouseUp, Click, then the OnClick message.</summary>
     internal void RaiseClick()
     {
-        var args = new dfMouseEventArgs(this);
+        var args = new dfMouseEventArgs();
         if (MouseDown != null) MouseDown(this, args);
         if (MouseUp != null) MouseUp(this, args);
         if (Click != null) Click(this, args);
@@ -71,7 +68,7 @@ public class dfControl : MonoBehaviour
     internal void RaisePress(bool down)
     {
         var handler = down ? MouseDown : MouseUp;
-        if (handler != null) handler(this, new dfMouseEventArgs(this));
+        if (handler != null) handler(this, new dfMouseEventArgs());
     }
 
     /// <summary>What the control does itself when clicked (a checkbox toggles).</summary>

@@ -8,7 +8,7 @@ using UnityEngine;
 public static class dfHost
 {
     /// <summary>Every shown control, in drawing order (later is above).</summary>
-    public static List<dfControl> VisibleControls()
+    static List<dfControl> VisibleControls()
     {
         var list = new List<dfControl>();
         foreach (var root in Engine.Roots().ToList()) Collect(root.transform, list);

@@ -79,8 +79,6 @@ public class Room
         lastViewId[ownerId] = ++last;
         return ownerId * PhotonNetwork.MAX_VIEW_IDS + last;
     }
-
-    public override string ToString() { return "Room '" + name + "' " + playerCount + "/" + maxPlayers; }
 }
 
 public partial class PhotonPlayer
@@ -112,8 +110,6 @@ public partial class PhotonPlayer
         if (PhotonNetwork.room == null) return PhotonNetwork.player.ID == ID ? PhotonNetwork.player : null;
         return PhotonNetwork.room.players.FirstOrDefault(p => p.ID == ID);
     }
-
-    public override string ToString() { return "#" + ID + " '" + name + "'"; }
 }
 
 public static partial class PhotonNetwork

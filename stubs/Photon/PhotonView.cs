@@ -153,10 +153,5 @@ namespace ExitGames.Client.Photon
             foreach (var kv in other)
                 if (kv.Value == null) Remove(kv.Key); else base[kv.Key] = kv.Value;
         }
-
-        public override string ToString()
-        {
-            return "{" + string.Join(", ", this.Select(kv => kv.Key + "=" + kv.Value)) + "}";
-        }
     }
 }
