@@ -32,10 +32,10 @@ namespace ServerStandIn
         }
 
         /// <summary>Starts in this process on 127.0.0.1 (port 0: a free one); Dispose stops it.</summary>
-        public static GameServerStandIn Start(int port = 0, string assetsFolder = null)
+        public static GameServerStandIn Start(int port = 0)
         {
             var server = new GameServerStandIn();
-            server.Build(new[] { "--urls", "http://127.0.0.1:" + port }, false, assetsFolder);
+            server.Build(new[] { "--urls", "http://127.0.0.1:" + port }, false);
             server._app.StartAsync().GetAwaiter().GetResult();
             server.url = server._app.Services.GetService<Microsoft.AspNetCore.Hosting.Server.IServer>()
                 .Features.Get<IServerAddressesFeature>().Addresses.First();
@@ -48,14 +48,14 @@ namespace ServerStandIn
             _app.DisposeAsync().AsTask().GetAwaiter().GetResult();
         }
 
-        void Build(string[] args, bool log, string assetsFolder = null)
+        void Build(string[] args, bool log)
         {
             var builder = WebApplication.CreateBuilder(args);
             if (!log)
                 builder.Logging.ClearProviders();
             if (builder.Configuration["urls"] == null)
                 builder.WebHost.UseUrls("http://127.0.0.1:5080");
-            configsFolder = Path.Combine(assetsFolder ?? builder.Configuration["assets"] ?? FindAssets(), "Resources", "Configs");
+            configsFolder = Path.Combine(FindAssets(), "Resources", "Configs");
             _app = builder.Build();
             _app.Run(Answer);
         }
