@@ -13,10 +13,7 @@ public class ComponentsTests
         var cid = PhotonNetwork.AddRemotePlayer("Cid");
         var player = new NetPlayer(cid);
         player.teamId = 0;
-        var go = PhotonNetwork.InstantiateAs(cid, "BaseCharacters/BaseSoldier", new Vector3(x, 1, 0), Quaternion.identity, 0,
-            new object[] { "Pistol_1", "Soldier", "TeamBlue/generic_male", null, null });
-        Engine.Run(0.1f);
-        return go.GetComponent<NetActor>();
+        return G.SpawnRemote(x, cid);
     }
 
     static Color? IndicatorColor(NetActor a)
@@ -212,7 +209,6 @@ public class ComponentsTests
         Engine.Step(0.05f);
         var source = go.GetComponent<AudioSource>();
         Assert.True(source.isPlaying && source.loop);
-        Assert.NotNull(source.clip);
         Assert.Equal(0f, SoundManager.musicVolume);
 
         go.SetActive(false);

@@ -71,7 +71,7 @@ public class ConfigsTests
     // ---- look-ups ----
 
     [Fact]
-    public void LookUpsByIdPredicateIdListAndSheet()
+    public void LookUpsByIdPredicateIdListSheetAndBaseType()
     {
         var configs = Load("");
         Assert.Equal(100, configs.GetConfig<BaseTeamModeCfg>("TeamCoinsCollection").scoreLimit);
@@ -81,6 +81,27 @@ public class ConfigsTests
         Assert.Null(modes[1]);
         Assert.Equal(10, configs["UserLevels"].Length);
         Assert.Null(configs["NoSuchSheet"]);
+        Assert.IsType<CustomEquipmentCfg>(configs.GetConfig<InventoryItemCfg>("Hat_1"));   // any kind, through the base type
+        Assert.IsType<ConsumeableAbilityCfg>(configs.GetConfig<InventoryItemCfg>("Bomb"));
+    }
+
+    // ---- links between configs (weapons, abilities, hats to affects), resolved by id ----
+
+    [Fact]
+    public void LinksResolveByIdAndUnknownIdsGiveNull()
+    {
+        var configs = Load("");
+        var pistol = configs.GetConfig<WeaponCfg>("Pistol_1");
+        Assert.Equal("PistolShot", pistol.affectCfgs[0].id);
+        Assert.Equal(15f, pistol.affectCfgs[0].primitiveAffects[0].minAffectValue.GetModifiedValue(100f));
+        Assert.Equal("BombBlast", configs.GetConfig<ConsumeableAbilityCfg>("Bomb").abilityAffect.id);
+        Assert.Same(configs.GetConfig<WeaponCfg>("Rifle_2"), configs.GetConfig<WeaponCfg>("Rifle_1").nextLevelCfg);
+        // "%30" is 30 percent of the affected value
+        Assert.Equal(30f, configs.GetConfig<ConsumeableAbilityCfg>("Medkit").abilityAffect.primitiveAffects[0].minAffectValue.GetModifiedValue(100f), 3);
+
+        var weapon = Load(TestWorkbook).GetConfig<WeaponCfg>("Test_W");
+        Assert.Equal(new ComplexWeaponAffectCfg[] { null }, weapon.affectCfgs);
+        Assert.Null(weapon.nextLevelCfg);
     }
 
     [Fact]

@@ -6,25 +6,6 @@ using ZenriRo.Exorcist2;
 
 public class EffectsTests
 {
-    static GameObject FxPrefab(float liveTime)
-    {
-        var fx = new GameObject("fx");
-        fx.SetActive(false);
-        fx.AddComponent<ObjectDisabler>().liveTime = liveTime;
-        return fx;
-    }
-
-    static T Spawn<T>(GameObject fx, Vector3 at) where T : MonoBehaviour
-    {
-        var go = new GameObject("owner");
-        go.SetActive(false);
-        go.transform.position = at;
-        var c = go.AddComponent<T>();
-        typeof(T).GetField("fxPrefab").SetValue(c, fx);
-        go.SetActive(true);
-        return c;
-    }
-
     static GameObject[] LiveFx() { return Engine.AllObjects().Where(g => g.name == "fx(Clone)" && g.activeSelf).ToArray(); }
 
     [Theory]
@@ -35,16 +16,21 @@ public class EffectsTests
     public void FxComesFromThePoolAtTheObjectAndGoesBackWhenDisabled(System.Type type, string message)
     {
         TestSetup.FreshEngine();
-        var fx = FxPrefab(1);
-        var owner = (MonoBehaviour)typeof(EffectsTests).GetMethod("Spawn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
-            .MakeGenericMethod(type).Invoke(null, new object[] { fx, new Vector3(3, 4, 0) });
-        if (message != null) owner.SendMessage(message); else Object.Destroy(owner.gameObject);
+        var fx = new GameObject("fx");
+        fx.SetActive(false);
+        fx.AddComponent<ObjectDisabler>().liveTime = 1;
+        var owner = new GameObject("owner");
+        owner.SetActive(false);
+        owner.transform.position = new Vector3(3, 4, 0);
+        type.GetField("fxPrefab").SetValue(owner.AddComponent(type), fx);
+        owner.SetActive(true);
+        if (message != null) owner.SendMessage(message); else Object.Destroy(owner);
         Engine.Step(0.1f);
 
         var shown = LiveFx();
         Assert.Single(shown);
         Assert.Equal(new Vector3(3, 4, 0), shown[0].transform.position);
-        if (type == typeof(DeactivateOnDie)) Assert.False(owner.gameObject.activeSelf);
+        if (type == typeof(DeactivateOnDie)) Assert.False(owner.activeSelf);
 
         Engine.Run(1.1f);
         Assert.Empty(LiveFx());

@@ -25,13 +25,11 @@ public class FloatingTextTests
         Assert.Equal("+5", text.text);
     }
 
-    static Camera UIScene()
+    static void UIScene()
     {
         TestSetup.FreshEngine();
-        var cam = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-        cam.transform.position = new Vector3(0, 0, -10);
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().transform.position = new Vector3(0, 0, -10);
         Object.Instantiate(Resources.Load("UI/UIRoot"));
-        return cam;
     }
 
     static Dictionary<string, dfLabel> UITexts() { return Object.FindObjectsOfType<FloatingText>().ToDictionary(t => t.GetComponent<dfLabel>().Text, t => t.GetComponent<dfLabel>()); }

@@ -50,10 +50,10 @@ public class GameplayTests
         return go.GetComponent<NetActor>();
     }
 
-    /// <summary>The remote player's soldier, as its client instantiates it.</summary>
-    internal static NetActor SpawnRemote(float x)
+    /// <summary>A remote player's soldier (the arena's by default), as its client instantiates it.</summary>
+    internal static NetActor SpawnRemote(float x, PhotonPlayer owner = null, float y = 1)
     {
-        var go = PhotonNetwork.InstantiateAs(_remote, "BaseCharacters/BaseSoldier", new Vector3(x, 1, 0), Quaternion.identity, 0,
+        var go = PhotonNetwork.InstantiateAs(owner ?? _remote, "BaseCharacters/BaseSoldier", new Vector3(x, y, 0), Quaternion.identity, 0,
             new object[] { "Pistol_1", "Soldier", "TeamRed/generic_male", null, null });
         Engine.Run(0.1f);
         return go.GetComponent<NetActor>();

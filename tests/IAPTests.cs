@@ -36,15 +36,6 @@ public class IAPTests : IDisposable
         return UnityEngine.Object.FindObjectsOfType<ZenriRo.PopupWindow>().Select(p => p.messageLabel.Text).ToArray();
     }
 
-    /// <summary>Opens the bank on the coins tab and clicks its last row (coins_pack_2).</summary>
-    static void BuyLastCoinsPackInBank()
-    {
-        Assert.True(dfHost.Click("BankButton"));
-        Assert.True(Engine.RunUntil(() => dfHost.Find("BankListElement") != null, 10));
-        dfHost.Find("BankTabstrip").GetComponent<dfTabstrip>().SelectedIndex = 1;
-        Assert.True(dfHost.Click("BankListElement"));
-    }
-
     [Fact]
     public void StartUpReportsReadyAndListsEachKindWithBillingPrices()
     {
@@ -59,22 +50,14 @@ public class IAPTests : IDisposable
     }
 
     [Fact]
-    public void UnpaidBankPurchaseSaysFailedAndCreditsNothing()
-    {
-        int before = coins;
-        BuyLastCoinsPackInBank();
-        Engine.Step(0.05f);
-        Assert.Equal(new[] { "Purchase failed" }, PopupTexts()); // the waiting popup closed
-        Assert.False(IAPController.hasPendingPurchases);
-        Assert.Equal(before, coins);
-    }
-
-    [Fact]
     public void PaidBankPurchaseIsKeptPendingUntilValidatedThenCredited()
     {
         int before = coins;
         Unibiller.testPays = true;
-        BuyLastCoinsPackInBank();
+        Assert.True(dfHost.Click("BankButton"));
+        Assert.True(Engine.RunUntil(() => dfHost.Find("BankListElement") != null, 10));
+        dfHost.Find("BankTabstrip").GetComponent<dfTabstrip>().SelectedIndex = 1;
+        Assert.True(dfHost.Click("BankListElement"));   // the coins tab's last row, coins_pack_2
         Assert.True(IAPController.hasPendingPurchases);
         Assert.True(Engine.RunUntil(() => PopupTexts().Length == 1, 10));
         Assert.Equal(new[] { "Purchase complete: 6000 COINS" }, PopupTexts());

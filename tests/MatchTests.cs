@@ -6,6 +6,7 @@ using Xunit;
 using ZenriRo;
 using ZenriRo.MPShooter;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
+using static UI;
 
 /// <summary>Matches as a user plays them: from the menu through Matchmaking into Level_1 and back, with remote players
 /// acting through Photon's stand-in.</summary>
@@ -13,15 +14,6 @@ public class MatchTests
 {
     static BaseNetTeamGame Game { get { return BaseNetTeamGame.instance; } }
     static string L(string key) { return dfLanguageManager.Localize(key); }
-    static dfControl Find(string name) { var c = dfHost.Find(name); Assert.True(c != null, name + " is not shown"); return c; }
-    static string Text(string name)
-    {
-        var c = Find(name);
-        return c is dfLabel ? ((dfLabel)c).Text : c is dfButton ? ((dfButton)c).Text : ((dfRichTextLabel)c).Text;
-    }
-    /// <summary>A click a frame after the control showed (a new popup takes its buttons on Start), and a frame to answer.</summary>
-    static void Click(string name) { Engine.Step(0.05f); Assert.True(dfHost.Click(name), name + " can't be clicked"); Engine.Step(0.05f); }
-    static bool Shown(string name) { return dfHost.Find(name) != null; }
     static void Until(Func<bool> cond, string what, float seconds = 30) { Assert.True(Engine.RunUntil(cond, seconds), what); }
     static string[] TextFX() { return UnityEngine.Object.FindObjectsOfType<TextGUIFX>().Select(t => t.messageLabel.Text).ToArray(); }
 
@@ -46,18 +38,10 @@ public class MatchTests
         return p;
     }
 
-    static NetActor Soldier(PhotonPlayer p, Vector3 pos)
-    {
-        var go = PhotonNetwork.InstantiateAs(p, "BaseCharacters/BaseSoldier", pos, Quaternion.identity, 0,
-            new object[] { "Pistol_1", "Soldier", "TeamRed/generic_male", null, null });
-        Engine.Run(0.1f);
-        return go.GetComponent<NetActor>();
-    }
-
     /// <summary>The remote player's soldier reports it was killed by the local player.</summary>
     static void KilledByMe(PhotonPlayer p)
     {
-        var s = Soldier(p, new Vector3(11, 1, 0));
+        var s = GameplayTests.SpawnRemote(11, p);
         s.GetComponent<PhotonView>().RPCAs(p, "Killed", PhotonTargets.All, PhotonNetwork.player.ID);
         PhotonNetwork.Destroy(s.gameObject);
         Engine.Step(0.05f);
@@ -190,7 +174,7 @@ public class MatchTests
         Assert.Equal("Bomb", me.consumableAbilityCfg.id);
         Assert.True(Shown("HUD_1"));
 
-        var killer = Soldier(bob, new Vector3(11, 1, 0));
+        var killer = GameplayTests.SpawnRemote(11, bob);
         me.destructible.Damage(1000, new AffectHitInfo(null, killer, killer.hitInfoCustomData));
         Engine.Step(0.05f);
         Assert.True(Shown("RespawnUI"));
@@ -249,7 +233,7 @@ public class MatchTests
         Engine.Run(1f);
         Assert.InRange(shots, 2, 3);   // every firePeriod (0.4 s) while held
 
-        var foe = Soldier(bob, me.transform.position + new Vector3(3, 0, 0));
+        var foe = GameplayTests.SpawnRemote(me.transform.position.x + 3, bob, me.transform.position.y);
         foe.GetComponent<PhotonView>().RPCAs(bob, "ProjectileLaunchedRPC", PhotonTargets.Others, (byte)0,
             foe.GetWeapon(Actor.WeaponSlots.PrimaryWeapon).shotTransform.position, me.destructible.aimingTransform.position, (float)PhotonNetwork.time);
         Until(() => me.destructible.health < 100, "the shot did not land", 2);
@@ -370,7 +354,7 @@ public class MatchTests
         QuickMatch(server, "CoinsCollectionGameMode");
         Assert.IsType<TeamCoinsCollectionGM>(Game);
         var bob = Join("Bob");
-        Soldier(bob, new Vector3(-5, 0.5f, 0));   // stands on the coin point
+        GameplayTests.SpawnRemote(-5, bob, 0.5f);   // stands on the coin point
         Until(() => Game.state.state == GameStateInfo.State.Finished, "the score limit did not end the match", 90);
         Assert.Equal(100, Game.state.teams[1].currentTeamPlayersScore);
         Assert.Equal(GameStateInfo.Result.Lose, Game.state.result);

@@ -7,6 +7,7 @@ using Xunit;
 using ZenriRo;
 using ZenriRo.MPShooter;
 using ZenriRo.MPShooter.Server;
+using static UI;
 
 /// <summary>The main menu and its screens, from level Boot, clicked and typed into as the host does.</summary>
 public class MenusTests : IDisposable
@@ -22,23 +23,7 @@ public class MenusTests : IDisposable
         Assert.True(Engine.RunUntil(() => GameServer.isSignedIn, 5));
     }
 
-    /// <summary>Clicks (a frame later, as a tap comes) and lets a frame pass.</summary>
-    static void Click(string name)
-    {
-        Engine.Step(0.05f);
-        Assert.True(dfHost.Click(name), "no " + name);
-        Engine.Step(0.05f);
-    }
-
     static void Type(string box, string text) { Assert.True(dfHost.Type(box, text)); }
-
-    static string Text(string name)
-    {
-        var c = dfHost.Find(name);
-        return c is dfLabel ? ((dfLabel)c).Text : c is dfRichTextLabel ? ((dfRichTextLabel)c).Text : ((dfTextbox)c).Text;
-    }
-
-    static bool Shown(string name) { return dfHost.Find(name) != null; }
 
     /// <summary>The shown labels of the list row holding a label with that text.</summary>
     static string Row(string text)
@@ -112,7 +97,7 @@ public class MenusTests : IDisposable
         Boot();
         Click("OptionsButton");
         Assert.Equal("MODE 2", Text("ControlsValLabel"));
-        Assert.False(((dfCheckbox)dfHost.Find("MusicCheckbox")).IsChecked || ((dfCheckbox)dfHost.Find("SoundCheckbox")).IsChecked);
+        Assert.False(((dfCheckbox)Find("MusicCheckbox")).IsChecked || ((dfCheckbox)Find("SoundCheckbox")).IsChecked);
         new GameObject("Chat").AddComponent<SimplePhotonChat>();
         new GameObject("HUD").AddComponent<HUDSpawner>();
         Engine.Step(0.05f);
@@ -133,8 +118,8 @@ public class MenusTests : IDisposable
         Click("BackButton");
         Click("RatingsButton");
         Assert.Equal(new[] { "1|Rival|50", "2|" + Env.localUser.name + "|20" }, new[] { Row("Rival"), Row(Env.localUser.name) });
-        Assert.Equal(Color.green, ((dfLabel)dfHost.Find(Env.localUser.name)).Color);
-        Assert.NotEqual(Color.green, ((dfLabel)dfHost.Find("Rival")).Color);
+        Assert.Equal(Color.green, Find(Env.localUser.name).Color);
+        Assert.NotEqual(Color.green, Find("Rival").Color);
         Assert.Equal("POSITION: 2 SCORES: 20", Text("YourPositionLabel"));
         Assert.False(Shown("NoOnePlayedLabel") || Shown("WaitingPopup"));
         Click("MonthlyTab");
@@ -196,10 +181,11 @@ public class MenusTests : IDisposable
 
         Engine.Step(0.05f);
         Assert.True(dfHost.Click(" 1 000 COINS"));
-        Assert.Equal("Processing...", ((dfLabel)dfHost.Find("WaitingPopup").transform.Find("MessageLabel").GetComponent<dfLabel>()).Text);
+        Assert.Equal("Processing...", Find("WaitingPopup").transform.Find("MessageLabel").GetComponent<dfLabel>().Text);
         Engine.Step(0.05f);
         Assert.Equal("Purchase failed", Text("MessageLabel"));
         Assert.False(Shown("WaitingPopup"));
+        Assert.False(IAPController.hasPendingPurchases);
         Assert.Equal(1000, Env.localUser.inventory.money.softCurrency);
 
         Click("OkButton");
@@ -240,7 +226,7 @@ public class MenusTests : IDisposable
         Env.localUser.ConsumeEnergy(5);
         Click("PlayButton");
         Assert.Matches(@"^0/5  \(0:0[12]\)$", Text("AvaiableEnergyLabel"));
-        Assert.Equal(Color.red, ((dfLabel)dfHost.Find("AvaiableEnergyLabel")).Color);
+        Assert.Equal(Color.red, Find("AvaiableEnergyLabel").Color);
         _server.state.clockOffset = TimeSpan.FromSeconds(2);                              // the server's clock runs on in real time
         Assert.True(Engine.RunUntil(() => Text("AvaiableEnergyLabel").StartsWith("1/5"), 5)); // counted down, asked: one refilled
 

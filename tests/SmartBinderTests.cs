@@ -116,11 +116,7 @@ public class SmartBinderTests
 
     class Slot { [BindGetComponent(typeof(dfLabel), "Label")] public dfLabel label; }
 
-    class Arrays
-    {
-        [BindTargetGameObject("Slot1", "Slot2"), BindStaticArray(true)] public Slot[] slots = new Slot[3];
-        [BindGameobjectsArray(typeof(dfLabel), "Label", 1)] public Slot[] unused = new Slot[0];
-    }
+    class Arrays { [BindTargetGameObject("Slot1", "Slot2"), BindStaticArray(true)] public Slot[] slots = new Slot[3]; }
 
     [Fact]
     public void StaticArrayBindsEachItemToItsView()

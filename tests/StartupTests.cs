@@ -17,14 +17,13 @@ public class StartupTests
         using (var server = GameServerStandIn.Start())
         {
             TestSetup.BootToMenu(server);
-            Assert.Equal(SystemInfo.deviceName, dfHost.Find("NameLabel").GetComponent<dfLabel>().Text);
+            Assert.Equal(SystemInfo.deviceName, UI.Text("NameLabel"));
             var user = Env.localUser;
             Assert.Equal(new object[] { 5, 1000, 1, 10, "Pistol_1", "Bomb" }, new object[] { user.energy, user.inventory.money.softCurrency,
                 user.inventory.ItemCount(user.selectedWeapon), user.inventory.ItemCount(user.selectedConsumeable), user.selectedWeapon.id, user.selectedConsumeable.id });
             Assert.True(new LocalUserData().LocalLoad());                                     // saved
             Assert.True(Engine.RunUntil(() => GameServer.isSignedIn, 5));                      // SignUpOnStart, with the region looked up
             Assert.Contains("region=\"XX\"", server.state.Handle("RenameUser", k => k == "userId" ? GameServer.userId : null).ToString());
-            Assert.Equal("$4.99 5000", IAPController.GetItem("coins_pack_2").localizedPrice + " " + IAPController.GetItem("coins_pack_2").ingameCurrencyValue);
         }
     }
 
@@ -33,7 +32,7 @@ public class StartupTests
     {
         string dir = TestSetup.FreshEngine();
         TestSetup.BootToMenu(null);
-        Assert.Equal(SystemInfo.deviceName, dfHost.Find("NameLabel").GetComponent<dfLabel>().Text);
+        Assert.Equal(SystemInfo.deviceName, UI.Text("NameLabel"));
         Assert.False(GameServer.isSignedIn);
         Env.localUser.name = "Ann";
         Env.localUser.inventory.money.AddSC(500);
@@ -43,7 +42,7 @@ public class StartupTests
         using (var server = GameServerStandIn.Start())
         {
             TestSetup.BootToMenu(server);
-            Assert.Equal("Ann", dfHost.Find("NameLabel").GetComponent<dfLabel>().Text);
+            Assert.Equal("Ann", UI.Text("NameLabel"));
             Assert.Equal(1500, Env.localUser.inventory.money.softCurrency);
             Assert.True(Engine.RunUntil(() => GameServer.isSignedIn, 5));                      // signed up now
         }

@@ -61,3 +61,17 @@ static class TestSetup
         Engine.Run(1); // the start-up's last answers (sign-up, energy) land
     }
 }
+
+/// <summary>The UI as the start's `screen` and `click` see it (tests use it with `using static UI`).</summary>
+static class UI
+{
+    /// <summary>A click a frame after the control showed (a new popup takes its buttons on Start), and a frame to answer.</summary>
+    public static void Click(string name) { Engine.Step(0.05f); Assert.True(dfHost.Click(name), name + " can't be clicked"); Engine.Step(0.05f); }
+    public static bool Shown(string name) { return dfHost.Find(name) != null; }
+    public static dfControl Find(string name) { var c = dfHost.Find(name); Assert.True(c != null, name + " is not shown"); return c; }
+    public static string Text(string name)
+    {
+        var c = Find(name);
+        return c is dfLabel ? ((dfLabel)c).Text : c is dfButton ? ((dfButton)c).Text : c is dfTextbox ? ((dfTextbox)c).Text : ((dfRichTextLabel)c).Text;
+    }
+}

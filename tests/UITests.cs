@@ -19,8 +19,7 @@ public class UITests
     {
         var waiting = PopUps.ShowWaitingPopup("Loading");
         Assert.Equal("Loading", waiting.messageLabel.Text);
-        Assert.NotNull(UnityEngine.Object.FindObjectOfType<dfGUIManager>());                  // the UI root was made for it
-        Assert.Same(UnityEngine.Object.FindObjectOfType<dfGUIManager>().transform, waiting.transform.parent);
+        Assert.Same(UnityEngine.Object.FindObjectOfType<dfGUIManager>().transform, waiting.transform.parent);   // the UI root was made for it
 
         int ok = 0;
         var info = PopUps.ShowInfoPopup("Done", () => ok++);
@@ -233,8 +232,7 @@ public class UITests
     {
         var view = new TemplateViewController();
         view.Show();
-        var manager = UnityEngine.Object.FindObjectOfType<dfGUIManager>();
-        Assert.NotNull(manager);                                                   // made from UI/UIRoot
+        var manager = UnityEngine.Object.FindObjectOfType<dfGUIManager>();       // made from UI/UIRoot
         var screen = manager.transform.GetChild(0).gameObject;
         Assert.StartsWith("SkillsUI", screen.name);                               // MainUI/SkillsUI
         view.Show();
