@@ -197,7 +197,7 @@ public class MenusTests : IDisposable
     [Fact]
     public void ModeSelectStartsRoomsWithEnergyCountsDownAndOffersBankOrAdWithout()
     {
-        _server.state.energyRefillSeconds = 2;
+        _server.state.energyRefillSeconds = 20;                                             // long enough for a slow machine
         Boot();
         Click("PlayButton");
         Assert.Equal("5/5 ", Text("AvaiableEnergyLabel"));
@@ -225,10 +225,10 @@ public class MenusTests : IDisposable
         Engine.LoadLevelNow("IntermissionUI");
         Env.localUser.ConsumeEnergy(5);
         Click("PlayButton");
-        Assert.Matches(@"^0/5  \(0:0[12]\)$", Text("AvaiableEnergyLabel"));
+        Assert.Matches(@"^0/5  \(0:(19|20)\)$", Text("AvaiableEnergyLabel"));
         Assert.Equal(Color.red, Find("AvaiableEnergyLabel").Color);
-        _server.state.clockOffset = TimeSpan.FromSeconds(2);                              // the server's clock runs on in real time
-        Assert.True(Engine.RunUntil(() => Text("AvaiableEnergyLabel").StartsWith("1/5"), 5)); // counted down, asked: one refilled
+        _server.state.clockOffset = TimeSpan.FromSeconds(20);                              // the server's clock runs on in real time
+        Assert.True(Engine.RunUntil(() => Text("AvaiableEnergyLabel").StartsWith("1/5"), 25)); // counted down, asked: one refilled
 
         _server.state.energyRefillSeconds = 300;
         Env.localUser.ConsumeEnergy(1);

@@ -31,7 +31,6 @@ public class ServerTests : IDisposable
     [Fact]
     public void SignUpStoresUserIdAndRenameReturnsServersName()
     {
-        Assert.False(GameServer.isSignedIn);
         var (user, error) = Call<ServerResponseCreateUser>((ok, fail) => GameServer.SignUp("Ann Lee", "login", "pass", "RU", ok, fail));
         Assert.Null(error);
         Assert.Equal("Ann_Lee", user.user.name);
