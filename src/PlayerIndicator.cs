@@ -5,17 +5,8 @@ using UnityEngine;
 /// </summary>
 public class PlayerIndicator : MonoBehaviour
 {
-	public Renderer indicatorRenderer;
-
 	public void SetColor(Color color)
 	{
-		if (indicatorRenderer == null)
-		{
-			indicatorRenderer = GetComponentInChildren<Renderer>();
-		}
-		if (indicatorRenderer != null)
-		{
-			indicatorRenderer.material.color = color;
-		}
+		GetComponentInChildren<Renderer>().material.color = color;
 	}
 }

@@ -25,8 +25,7 @@ namespace SmartBinder
 
         public void UpdateBind()
         {
-            if (_update != null)
-                _update();
+            _update();
         }
 
         public void OnRemove()

@@ -13,14 +13,6 @@ namespace ZenriRo
         private float _duration;
         private float _timeLeft;
 
-        void Awake()
-        {
-            if (cooldownSprite == null)
-            {
-                cooldownSprite = GetComponent<dfSprite>();
-            }
-        }
-
         public void StartCountdown(float seconds)
         {
             _duration = seconds;

@@ -23,9 +23,7 @@ namespace ZenriRo.UnityExtentions
                 Object.DontDestroyOnLoad(hostGO);
                 _host = hostGO.AddComponent<CoroutineHost>();
             }
-            var res = new StopableCoroutine(routine, _host);
-            res.Run();
-            return res;
+            return new StopableCoroutine(routine, _host);
         }
     }
 
@@ -43,11 +41,7 @@ namespace ZenriRo.UnityExtentions
         {
             _routine = routine;
             _host = host;
-        }
-
-        internal void Run()
-        {
-            _coroutine = _host.StartCoroutine(Wrapper());
+            _coroutine = host.StartCoroutine(Wrapper());
         }
 
         public void Stop()
@@ -63,12 +57,8 @@ namespace ZenriRo.UnityExtentions
         {
             // The flag is checked after every step, so a Stop called from inside the routine ends
             // it before its next step.
-            while (!_isStopped && _routine.MoveNext())
-            {
-                if (_isStopped)
-                    yield break;
+            while (_routine.MoveNext() && !_isStopped)
                 yield return _routine.Current;
-            }
         }
     }
 }

@@ -11,13 +11,12 @@ namespace ZenriRo.MPShooter
 	{
 		public class ActionCanceller
 		{
-			internal OnLevelLoadAction host;
 			internal Action action;
 
 			public void Cancel()
 			{
-				if (host != null)
-					host._actions.Remove(this);
+				if (_instance != null)
+					_instance._actions.Remove(this);
 			}
 		}
 
@@ -33,7 +32,7 @@ namespace ZenriRo.MPShooter
 				DontDestroyOnLoad(go);
 				_instance = go.AddComponent<OnLevelLoadAction>();
 			}
-			var canceller = new ActionCanceller { host = _instance, action = action };
+			var canceller = new ActionCanceller { action = action };
 			_instance._actions.Add(canceller);
 			return canceller;
 		}

@@ -30,12 +30,6 @@ namespace ZenriRo.MPShooter
 			}
 		}
 
-		void OnDestroy()
-		{
-			if (_instance == this)
-				_instance = null;
-		}
-
 		/// <summary>
 		/// A drop (index -1) or a level without a spawner is ignored.
 		/// </summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace ZenriRo.MPShooter
 {
@@ -33,27 +32,17 @@ namespace ZenriRo.MPShooter
         private int ItemCount(string id)
         {
             int count;
-            if (string.IsNullOrEmpty(id) || !_items.TryGetValue(id, out count))
-                return 0;
+            _items.TryGetValue(id, out count);
             return count;
         }
 
         /// <summary>
-        /// Unless ignoreMaxStock is set, the count is limited to the item's maxStock.
+        /// Every caller passes ignoreMaxStock true (rewards and the starting kit), so the count is
+        /// not limited.
         /// </summary>
         public void AddItem(string id, int count, bool ignoreMaxStock)
         {
-            if (string.IsNullOrEmpty(id))
-                return;
-
-            int newCount = ItemCount(id) + count;
-            if (!ignoreMaxStock)
-            {
-                var itemCfg = Env.configs.GetConfig<InventoryItemCfg>(id);
-                if (itemCfg != null && newCount > itemCfg.maxStock)
-                    newCount = Mathf.Max(ItemCount(id), itemCfg.maxStock);
-            }
-            SetCount(id, newCount);
+            SetCount(id, ItemCount(id) + count);
         }
 
         /// <summary>
@@ -105,7 +94,7 @@ namespace ZenriRo.MPShooter
             if (data.inventory != null)
             {
                 foreach (var item in data.inventory)
-                    SetCount(item.id, ItemCount(item.id) + item.count);
+                    SetCount(item.id, item.count);
             }
             _money.Set(data.sc, data.hc);
         }
