@@ -28,6 +28,21 @@ public class StartupTests
     }
 
     [Fact]
+    public void ABillingStoreThatNeverAnswersHoldsTheStartForItsTimeoutOnly()
+    {
+        TestSetup.FreshEngine();
+        Unibill.Unibiller.testSilent = true;
+        using (var server = GameServerStandIn.Start())
+        {
+            WWW.proxy = server.url;
+            Engine.LoadLevelNow("Boot");
+            Engine.Run(9.5f);
+            Assert.Null(dfHost.Find("MainUI"));
+            Assert.True(Engine.RunUntil(() => dfHost.Find("MainUI") != null, 5));
+        }
+    }
+
+    [Fact]
     public void WithTheServerDownTheMenuStillShowsAndALaterRunLoadsTheSavedUser()
     {
         string dir = TestSetup.FreshEngine();

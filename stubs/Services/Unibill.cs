@@ -37,6 +37,8 @@ namespace Unibill
         public static string[] Errors = new string[0];
         /// <summary>Set by a test's own call only: purchases complete (paid) instead of failing.</summary>
         public static bool testPays;
+        /// <summary>Set by a test's own call only: the store never answers Initialise.</summary>
+        public static bool testSilent;
 
         static readonly PurchasableItem[] catalogue =
         {
@@ -46,7 +48,7 @@ namespace Unibill
 
         public static void Initialise()
         {
-            if (onBillerReady != null)
+            if (onBillerReady != null && !testSilent)
                 onBillerReady(UnibillState.SUCCESS);
         }
 
