@@ -63,8 +63,8 @@ public class MenusTests : IDisposable
 
         Click("OptionsButton");
         Click("ChangeNameButton");
-        Type("InputTextbox", "12345678901234");
-        Assert.Equal("1234567890", Text("InputTextbox"));                                   // 10 here
+        Type("InputTextbox", "98765432109876");
+        Assert.Equal("9876543210", Text("InputTextbox"));                                   // 10 here
         Type("InputTextbox", "");
         Click("OkButton");
         Click("BackButton");

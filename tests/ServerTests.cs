@@ -48,7 +48,7 @@ public class ServerTests : IDisposable
         var (_, error) = Call<ServerResponseGetSaveFile>((ok, fail) => GameServer.GetSave(ok, fail));
         Assert.Equal("SignUp required", error);
 
-        GameServer.userId = "12345"; // an id the server never gave
+        GameServer.userId = "999"; // an id the server never gave
         (_, error) = Call<ServerResponseUpdateEnergy>((ok, fail) => GameServer.UpdateEnergy(0, ok, fail));
         Assert.Equal("SignUp required", error);
 
