@@ -11,13 +11,14 @@ public class AndroidAppDetector {
 		try {
 			using (AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer")) {
 				using (AndroidJavaObject currentActivity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity")) {
-					AndroidJavaObject pm = currentActivity.Call<AndroidJavaObject>("getPackageManager");
-					Debug.Log("Package Manager" + pm);
-					int GET_ACTIVITIES = 0x00000001;
-					// getPackageInfo throws when the package is missing, so reaching the next line
-					// means it is installed.
-					AndroidJavaObject name = pm.Call<AndroidJavaObject>("getPackageInfo", packageName, GET_ACTIVITIES);
-					found = true;
+					using (AndroidJavaObject pm = currentActivity.Call<AndroidJavaObject>("getPackageManager")) {
+						Debug.Log("Package Manager" + pm);
+						int GET_ACTIVITIES = 0x00000001;
+						// getPackageInfo throws when the package is missing, so reaching the next line
+						// means it is installed.
+						using (AndroidJavaObject name = pm.Call<AndroidJavaObject>("getPackageInfo", packageName, GET_ACTIVITIES))
+							found = true;
+					}
 				}
 			}
 		}

@@ -49,6 +49,7 @@ public class CameraShake : MonoBehaviour
 
 	void LateUpdate()
 	{
+		bool wasShaking = shakeAmount > 0;
 		if (shakeAmount > 0) {
 			// The offsets add up frame to frame; the position is restored only when the shake
 			// ends.
@@ -56,8 +57,9 @@ public class CameraShake : MonoBehaviour
 			_currentShakeRadius -= Time.deltaTime * decreaseFactor * shakeRadius;
 			shakeAmount -= Time.deltaTime * decreaseFactor;
 		}
-		// Once the timer passes zero it is clamped and the camera snaps back to where it started.
-		if (shakeAmount < 0)
+		// Once the timer reaches or passes zero it is clamped and the camera snaps back to where it
+		// started.
+		if (shakeAmount < 0 || wasShaking && shakeAmount == 0)
 		{
 			shakeAmount = 0f;	
 			transform.position = _startPosition;

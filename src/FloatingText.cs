@@ -20,8 +20,7 @@ public class FloatingText : MonoBehaviour {
 
 	
 	/// <summary>
-	/// Destroys the label after timeToLife seconds; a fresh Destroy timer also starts in OnEnable,
-	/// whichever comes first wins.
+	/// Destroys the label after timeToLife seconds.
 	/// </summary>
 	public void SetValues(Vector3 startPos, string text, float timeToLife, Color color, float textScale, FloatingTextEffectType effectType, float effectTime, float effectFactor)
 	{
@@ -50,7 +49,6 @@ public class FloatingText : MonoBehaviour {
 	void OnEnable()
 	{
 		Init ();
-		Destroy (gameObject, _timeToLife);
 	}
 
 	void OnDisable()
@@ -133,11 +131,11 @@ public class FloatingText : MonoBehaviour {
 
 		_currentEffectTime += Time.deltaTime;
 
-		// Progress from 0 to 1; once past 1 the effect stops updating and the last values stay.
+		// Progress from 0 to 1; once past 1 it holds at 1, so the last values stay on the freshly
+		// reprojected position.
 		float effectCurrentTimeFactor = _currentEffectTime / _effectLength;
 		if (effectCurrentTimeFactor > 1f) {
 						effectCurrentTimeFactor = 1f;
-						return;
 				}
 		// Scaled progress; with effectFactor 2 at half time this is 1.
 		float result = effectCurrentTimeFactor * _effectFactor;

@@ -16,6 +16,6 @@ public class SignUpOnStart : MonoBehaviour
             name = SystemInfo.deviceName;
 
         if (!GameServer.isSignedIn)
-            GetPlayerRegion.GetRegion(region => GameServer.SignUp(name, defaultLogin, "password", region, null, null), true);
+            GetPlayerRegion.GetRegion(region => GameServer.SignUp(name, defaultLogin, System.Guid.NewGuid().ToString("N"), region, null, null), true);
     }
 }

@@ -37,7 +37,7 @@ public static class UIUtils
 			if (!local) {
 				return string.Format("00:{0}", GetTwoSymbols((int)seconds, local));
 			} else {
-				return string.Format("{0:0}{1}", seconds, dfLanguageManager.Localize("seconds"));
+				return string.Format("{0:0}{1}", Mathf.FloorToInt(seconds), dfLanguageManager.Localize("seconds"));
 			}
 		}
 	}

@@ -65,6 +65,24 @@ public class FloatingTextTests
     }
 
     [Fact]
+    public void UITextLivesItsWholeLifetimeKeepingItsEffectsLastOffset()
+    {
+        UIScene();
+        foreach (var e in new[] { FloatingText.FloatingTextEffectType.None, FloatingText.FloatingTextEffectType.Flow, FloatingText.FloatingTextEffectType.Standart })
+            UIFloatingTextController.ShowRegularText(Vector3.zero, e.ToString(), 2f, Color.red, 1f, e, 0.5f, 2f);
+
+        Engine.Run(1.5f);                                   // the effects are over, the texts live on
+        var t = UITexts();
+        Assert.Equal(3, t.Count);
+        float y0 = t["None"].RelativePosition.y;
+        Assert.Equal(-2f, t["Flow"].RelativePosition.y - y0, 1);
+        Assert.Equal(-20f, t["Standart"].RelativePosition.y - y0, 1);
+
+        Engine.Run(0.6f);
+        Assert.Empty(UITexts());
+    }
+
+    [Fact]
     public void TestSpawnerShowsAPoppingTextEveryPeriodWithinItsRadius()
     {
         UIScene();

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using ServerStandIn;
 using UnityEngine;
 using Xunit;
@@ -25,6 +27,27 @@ public class StartupTests
             Assert.True(Engine.RunUntil(() => GameServer.isSignedIn, 5));                      // SignUpOnStart, with the region looked up
             Assert.Contains("region=\"XX\"", server.state.Handle("RenameUser", k => k == "userId" ? GameServer.userId : null).ToString());
         }
+    }
+
+    /// <summary>The password that a fresh install's start posts to CreateUser, to a server that only records it.</summary>
+    static string SignUpPassword()
+    {
+        TestSetup.FreshEngine();
+        string password = null;
+        var app = WebApplication.Create(new[] { "--urls", "http://127.0.0.1:0" });
+        app.Run(async c => { if (c.Request.Path.Value.EndsWith("CreateUser.php")) password = (await c.Request.ReadFormAsync())["password"]; c.Response.StatusCode = 404; });
+        app.StartAsync().Wait();
+        WWW.proxy = app.Urls.First();
+        Engine.LoadLevelNow("Boot");
+        Assert.True(Engine.RunUntil(() => password != null, 20), "no sign-up");
+        app.StopAsync().Wait();
+        return password;
+    }
+
+    [Fact]
+    public void EachInstallSignsUpWithAPasswordOfItsOwn()
+    {
+        Assert.NotEqual(SignUpPassword(), SignUpPassword());
     }
 
     [Fact]
