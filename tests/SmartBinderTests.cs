@@ -114,6 +114,19 @@ public class SmartBinderTests
         Assert.Equal("Changed", Get<dfLabel>("Panel/Inner/Title").Text);
     }
 
+    class PrivateSetter { [BindTargetGameObject(typeof(dfTextbox), "Name"), BindToVar("Text", VarBindDirection.Read)] public string typed { get; private set; } }
+
+    [Fact]
+    public void BindToVarOnAMemberWithoutTheNeededAccessorIsLoggedNotThrown()
+    {
+        var m = new PrivateSetter();
+        binder.AddBind(m, root);
+        Assert.Contains(errors, e => e.Contains("[typed]"));
+        Get<dfTextbox>("Panel/Name").Text = "abc";
+        binder.UpdateBindings(m);
+        Assert.Null(m.typed);
+    }
+
     class Slot { [BindGetComponent(typeof(dfLabel), "Label")] public dfLabel label; }
 
     class Arrays { [BindTargetGameObject("Slot1", "Slot2"), BindStaticArray(true)] public Slot[] slots = new Slot[3]; }

@@ -57,6 +57,12 @@ namespace SmartBinder
             Object[] setValue = new Object[1];
             if (mpi != null)
                 mpiSetMI = mpi.GetSetMethod();
+            if (mpi != null && mpiSetMI == null)
+            {
+                if (errorLogCallback != null)
+                    errorLogCallback("AssignByTargetAttribute: model member [" + modelMemberInfo.Name + "] has no public setter");
+                return null;
+            }
             
             // A field takes the direct path. Otherwise the member is a property, and the setter
             // found above is used.

@@ -113,6 +113,15 @@ namespace SmartBinder
                 tpiSetMI = tpi.GetSetMethod();
             }
 
+            // Write reads the model and sets the target; Read reads the target and sets the model.
+            bool read = _actionDirection == VarBindDirection.Read;
+            if ((mpi != null && (read ? mpiSetMI : mpiGetMI) == null) || (tpi != null && (read ? tpiGetMI : tpiSetMI) == null))
+            {
+                if (errorLogCallback != null)
+                    errorLogCallback("BindToVarAttribute: model member [" + modelMemberInfo.Name + "] or target member [" + targetMemberInfo.Name + "] has no public accessor for direction " + _actionDirection);
+                return null;
+            }
+
             //vars accessors flags
             int pathNumFlags =
             (mfi == null ? 4 : 0) +         //use model properties

@@ -207,9 +207,9 @@ namespace SmartBinder
             if (modelSubObject == null)
                 return;
             
-            // depth starts at 0 for the root, so maxDepth 0 binds only the root's direct
-            // attributes and methods.
-            if (depth >= maxPropagationDepth)
+            // depth starts at 0 for the root, so maxDepth 0 binds only the root's methods and its
+            // direct members' attributes.
+            if (depth > maxPropagationDepth)
                 return;
 
             //dont bind sub object members if type is restricted

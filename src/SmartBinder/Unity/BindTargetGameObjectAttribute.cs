@@ -120,9 +120,7 @@ namespace SmartBinder.Unity
                         }
                         else
                         {
-                            // Adds the component by its short type name, not the Type, so the type
-                            // must resolve by that name alone.
-                            c = go.AddComponent(_componentType.Name);
+                            c = go.AddComponent(_componentType);
                         }
                     }
                     // A missing component that is not created is still added as null, so the
