@@ -55,9 +55,9 @@ public class ConfigsTests
     // ---- rows ----
 
     [Fact]
-    public void TildeRowsAreSkippedAndConfigsWithoutIdDropped()
+    public void TildeRowsAreSkippedAndConfigsWithoutIdOrWithAnEmptyOneDropped()
     {
-        var items = Load(TestWorkbook)["Items"].Cast<InventoryItemCfg>();
+        var items = Load(TestWorkbook)["Items"].Cast<InventoryItemCfg>();             // an empty first cell within and at the end
         Assert.Equal(new[] { "Item_1", "Item_2" }, items.Select(i => i.id));
     }
 

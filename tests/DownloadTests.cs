@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -11,13 +13,16 @@ public class DownloadTests
 {
     const string Configs = "http://dev.gameserver.example/configs/";
 
-    /// <summary>A loader as a scene would hold it, started, run until it reports; its reports and the files it asked for.</summary>
-    static List<string> Run(float appVersion, params string[] files)
+    static List<string> Run(float appVersion, params string[] files) { return Run(null, appVersion, files); }
+
+    /// <summary>A loader as a scene would hold it (with the given meta page, if any), started, run until it reports; its reports and the files it asked for.</summary>
+    static List<string> Run(string meta, float appVersion, string[] files)
     {
         var said = new List<string>();
         Application.LogCallback log = (text, stack, type) => { if (text.StartsWith("Load file from")) said.Add(text); };
         Application.logMessageReceived += log;
         var loader = new GameObject("Loader").AddComponent<WWWFileLoaderToCache>();
+        loader.urlForDownloadReleaseMeta = meta ?? loader.urlForDownloadReleaseMeta;
         loader.appVersion = appVersion;
         loader.downloadOnStart = true;
         loader.filesForDownloadRelease = files.Select(f => new WWWFileLoaderToCache.FileData { name = f, URL = Configs + f + ".bytes" }).ToArray();
@@ -53,6 +58,53 @@ public class DownloadTests
             Assert.Equal(2, said.Count);
             Assert.StartsWith("error File download error: " + Configs + ": 404", said[1]);
             Assert.Equal(1, PlayerPrefs.GetInt("Configs_Revision"));
+        }
+    }
+
+    [Fact]
+    public void TheMetaPageReadsAlikeUnderACommaLocaleAndAKeyWithoutAValueCountsAsAbsent()
+    {
+        string dir = TestSetup.FreshEngine();
+        var culture = CultureInfo.CurrentCulture;
+        using (var server = GameServerStandIn.Start())
+        {
+            try
+            {
+                WWW.proxy = server.url;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                server.state.minAppVersion = 1.5f;                                          // not 15
+                Assert.Equal(new[] { "Load file from " + Configs + "GameCfg.xls.bytes", "finished" }, Run(2, "GameCfg.xls"));
+
+                server.configsFolder = dir;
+                File.WriteAllText(Path.Combine(dir, "Meta.txt"), "Revision\nMinVersion");
+                Assert.Equal(new[] { "finished" }, Run(Configs + "Meta.txt", 2, new[] { "GameCfg.xls" }));
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+    }
+
+    // Boot's config downloader, given one list after another: what it reports for each round
+    [Fact]
+    public void EachRoundOfTheConfigDownloaderCountsItsOwnFilesAndErrors()
+    {
+        TestSetup.FreshEngine();
+        using (var server = GameServerStandIn.Start())
+        {
+            WWW.proxy = server.url;
+            var downloader = new DownloadFilesToCache();
+            var said = new List<string>();
+            downloader.onDownloadFinished += () => said.Add("finished");
+            downloader.onDownloadError += e => said.Add("error");
+            Func<string[], string> round = names =>
+            {
+                said.Clear();
+                downloader.DownloadAllFilesInList(names.Select(n => new DownloadFilesToCache.FileData { name = n, URL = "http://configs.example/cfgs/uploads/" + n }).ToArray());
+                Engine.Run(1);
+                return string.Join(" ", said);
+            };
+            Assert.Equal("finished", round(new[] { "GameCfg.xls.bytes" }));
+            Assert.Equal("error", round(new[] { "GameCfg.xls.bytes", "Missing.xls" }));
+            Assert.Equal("finished", round(new[] { "GameCfg.xls.bytes" }));
         }
     }
 }

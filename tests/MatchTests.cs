@@ -244,6 +244,10 @@ public class MatchTests
         Click("UseSkillButton");
         Assert.Equal(" 9", Text("SkillsAmountLabel"));
         Assert.True(Find("SkillButtonCooldownSprite").IsVisible);
+        Env.gui.battleHUD.Close();
+        Engine.Step(0.05f);
+        Env.gui.battleHUD.Show();                                                   // shown again over the living soldier
+        Assert.Equal(" 9", Text("SkillsAmountLabel"));
 
         Func<string, bool> floating = text => UnityEngine.Object.FindObjectsOfType<SimpleFloatingText>().Any(t => t.GetComponent<TextMesh>().text == text);
         Until(() => UnityEngine.Object.FindObjectOfType<PickUpHeal>() != null, "no medkit on its point", 12);

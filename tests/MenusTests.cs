@@ -44,6 +44,7 @@ public class MenusTests : IDisposable
             Engine.Run(0.2f);
             Assert.True(Shown(names[1]) && !Shown("MainUI"), names[1]);
             Assert.Equal(names[1] == "ClanUI", Shown("WaitingPopup"));                  // the Clan screen leaves it open
+            Assert.False(Shown("LootPopup"), names[1]);
             Click("BackButton");
             Assert.True(Shown("MainUI") && !Shown(names[1]) && !Shown("WaitingPopup"), names[1]);
         }

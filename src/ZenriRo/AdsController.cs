@@ -26,7 +26,7 @@ namespace ZenriRo
 			 
             // Returns false when no ad is ready; a true result means only that showing began, not
             // that a reward follows.
-            if (Advertisement.isReady(null))
+            if (Advertisement.isReady("rewardedVideoZone"))
             {
                 Advertisement.Show("rewardedVideoZone", new ShowOptions { pause = false, resultCallback = OnAdCompleted });
                 return true;

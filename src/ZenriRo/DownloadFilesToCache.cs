@@ -124,8 +124,8 @@ namespace ZenriRo
                 onDownloadFinished();
             }
 
-            // Once one error occurs, onDownloadError fires on every later status update, including
-            // successes.
+            // Once one error occurs, onDownloadError fires on every later status update of that
+            // round, including successes.
             if (_errorsDuringUpdate > 0 && onDownloadError != null)
             {
                 onDownloadError("File update eror");
@@ -141,6 +141,8 @@ namespace ZenriRo
         public void UpdateAllFilesInList()
         {
             UpdateStatusText("Starting update...");
+            _updatedFilesCount = 0;
+            _errorsDuringUpdate = 0;
 
             // A null list falls back to the debug files.
             if (_filesForDownload == null)

@@ -20,6 +20,9 @@ namespace ZenriRo
                 leftWingSprite.Color = greenColor;
                 rightWingSprite.Color = greenColor;
                 messageLabel.Color = greenColor;
+
+                leftWingSprite.Flip = leftWingSprite.Flip & ~dfSpriteFlip.FlipVertical;
+                rightWingSprite.Flip = rightWingSprite.Flip & ~dfSpriteFlip.FlipVertical;
             } 
             else
             {
@@ -27,8 +30,7 @@ namespace ZenriRo
                 rightWingSprite.Color = redColor;
                 messageLabel.Color = redColor;
 
-                // OR-ing in the flip keeps any existing flip flags. Repeat calls stay flipped even
-                // after a later win.
+                // OR-ing in the flip keeps any existing flip flags; a later win clears it again.
                 leftWingSprite.Flip = leftWingSprite.Flip | dfSpriteFlip.FlipVertical;
                 rightWingSprite.Flip = rightWingSprite.Flip | dfSpriteFlip.FlipVertical;
             }

@@ -121,6 +121,10 @@ namespace ZenriRo
         void Started()
         {
             Debug.Log("HUD Started");
+            // The defaults come first, so a local player that already exists shows its own count.
+            _shootButtonAmountLabel.IsVisible = false;
+            _skillButtonAmountLabel.IsVisible = true;
+            _skillButtonAmountLabel.Text = " " + 0;
             // Subscribing to the local-spawn event only when no local player exists means the
             // spawn handler runs once. Otherwise its health and ability handlers would be added
             // twice.
@@ -166,9 +170,6 @@ namespace ZenriRo
             // HUD's own line list.
             SimplePhotonChat.instance.ClearChat();
 
-            _shootButtonAmountLabel.IsVisible = false;
-            _skillButtonAmountLabel.IsVisible = true;
-            _skillButtonAmountLabel.Text = " " + 0;
             // Close only unsubscribes once this flag is set, so a Show whose prefab failed to load
             // is never unwound.
             _isStarted = true;

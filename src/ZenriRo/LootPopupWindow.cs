@@ -36,6 +36,9 @@ namespace ZenriRo {
 			_stepsAmount = animationTime / _animInterval;
 			_currentXP = xpCurrent;
 			_targetXP = xpCurrent + xpAddition;
+			_currentXPAddition = 0;
+			_currentSC = 0;
+			_isLevelUpAnimPlay = false;
 			_additionXP = xpAddition;
 			_targetSC = scAddition;
 			_xpStep = xpAddition / _stepsAmount;

@@ -105,7 +105,6 @@ namespace ZenriRo
             PopUps.ShowWaitingPopup(dfLanguageManager.Localize("Loading"));
             Env.gui.CloseAllUIWindows();
             Env.gui.clanUI.Show();
-            PopUps.ShowLootPopup(0, 100, 45, 93, 543);
 
         }
 

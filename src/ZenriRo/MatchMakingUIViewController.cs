@@ -79,6 +79,10 @@ namespace ZenriRo
 
 		void OnRoomJoinFailed()
 		{
+			if (_watchdogCoroutine != null)
+			{
+				_watchdogCoroutine.Stop();
+			}
 			PopUps.ShowInfoPopup(dfLanguageManager.Localize("No_such_room"), ExitToMainMenu);
 		}
 

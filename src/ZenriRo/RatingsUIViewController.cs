@@ -257,8 +257,8 @@ namespace ZenriRo
                 _loadingPopup = PopUps.ShowWaitingPopup(dfLanguageManager.Localize("Loading"));
             }
 
-            // The reference is kept after Close, so later calls with show true will not open a new
-            // popup.
+            // Close destroys the popup, and a destroyed popup compares equal to null, so a later load
+            // opens a new one.
             if (!show && _loadingPopup != null)
             {
                 _loadingPopup.Close();

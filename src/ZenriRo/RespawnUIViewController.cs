@@ -179,9 +179,10 @@ namespace ZenriRo
             _isStarted = false;
             _isGameModeActivated = false;
 
-            // Stops the respawn countdown so it cannot call CountDownEnd on a closed view. The
-            // invite coroutine is not stopped here.
+            // Stops the respawn countdown so it cannot call CountDownEnd on a closed view, and the
+            // invite delay so it cannot show the invite on it.
             if (_timerTextCoroutine != null)  _timerTextCoroutine.Stop();
+            if (_showShareInfoCoroutine != null) _showShareInfoCoroutine.Stop();
         }
 
         private void UnsubscribeFromEvents()

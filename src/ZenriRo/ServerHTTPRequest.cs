@@ -54,6 +54,7 @@ namespace ZenriRo
 										if (_request.isDone && _onResultBytes != null && string.IsNullOrEmpty (_request.error)) 
 											_onResultBytes.Invoke (_request.bytes);
 
+										_request.Dispose();
 										Destroy(this.gameObject);
 										yield return null;
 								}

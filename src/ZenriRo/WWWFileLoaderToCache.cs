@@ -188,15 +188,16 @@ namespace ZenriRo
 				float ParseTextForKeyValue(string keyWord, string text) //  returns first value if finds word
 				{
 			float value = -1;
+			float parsed;
 			char[] separators = new char[]{ ' ', ',', '\"', ':', '\t','\n','\\','/','<','>'};
 						
 						var words = text.Split (separators);
 						for (var i = 0; i < words.Length; i++)
 						{
-								if (words [i] == keyWord)
+								if (words [i] == keyWord && i + 1 < words.Length && float.TryParse(words [i + 1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out parsed))
 								{
 										Debug.Log("Found key word " + words[i] + "  " + words [i + 1]);
-										return float.Parse(words [i + 1]);
+										return parsed;
 								}
 						}
 						return value;
@@ -320,7 +321,7 @@ namespace ZenriRo
 						if (_downloader == null)
 				return;
 
-						_currentProgress = (_downloader.progress * (_currentFileIndex + 1) * _progresChanks);
+						_currentProgress = ((_currentFileIndex + _downloader.progress) * _progresChanks);
 						UpdateText(string.Format("{0}  {1:0}{2}", "download: ", _currentProgress * 100, "%"));
 
 						if (_downloader.isDone && _currentFileIndex < _filesForDownload.Length)

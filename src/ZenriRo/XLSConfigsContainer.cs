@@ -129,14 +129,14 @@ namespace ZenriRo
                     else
                     {
                         string firstCell = _excelReader.GetString(0);
-                        if (firstCell == null || firstCell[0] != '~')
+                        if (string.IsNullOrEmpty(firstCell) || firstCell[0] != '~')
                             _currentSheetConfigs.Add(CreateNextConfig());
                     }
                 }
                 if (_excelReader.Depth > 1)
                 {
                     string firstCell = _excelReader.GetString(0);
-                    if (firstCell == null || firstCell[0] != '~')
+                    if (string.IsNullOrEmpty(firstCell) || firstCell[0] != '~')
                         _currentSheetConfigs.Add(CreateNextConfig());
                 }
 
@@ -843,7 +843,8 @@ namespace ZenriRo
                     if (cgfObj == null)
                         sb.Append("<null>;");
                     else{
-                        var id = idKeyField.GetValue(cgfObj);
+                        // Items without the id field are shown by their ToString.
+                        var id = idKeyField != null ? idKeyField.GetValue(cgfObj) : cgfObj;
                         if (id == null)
                             sb.Append("<null>;");
                          else

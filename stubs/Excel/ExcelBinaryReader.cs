@@ -92,7 +92,7 @@ namespace Excel
         public string GetString(int i)
         {
             var s = Convert.ToString(Cell(i));
-            return string.IsNullOrEmpty(s) ? null : s;
+            return Cell(i) == null ? null : s; // a blank cell is null, a cell holding an empty string is ""
         }
 
         public float GetFloat(int i)

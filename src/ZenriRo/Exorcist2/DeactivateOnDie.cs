@@ -25,6 +25,9 @@ namespace ZenriRo.Exorcist2 {
 				// read from this object.
 				explTransform.position = gameObject.transform.position + prefabSpawnOffset;
 			}
+			// --- sound: played where the object was, since the object deactivates below ---
+			if (!string.IsNullOrEmpty(soundFxName))
+				SoundManager.PlaySFX(soundFxName, false, 0f, float.MaxValue, float.MaxValue, is2DSound ? new Vector3() : gameObject.transform.position);
 			// --- deactivate ---
 			gameObject.SetActive(false);
 		}
