@@ -105,7 +105,7 @@ public class GameplayTests
 
         Assert.Equal(2, shots.Count);
         Assert.Equal(2, RPCsTo(_remote, "ProjectileLaunchedRPC"));
-        Assert.Equal(front.destructible.maxHealth, front.destructible.health);   // damage lands on the victim's side
+        Assert.True(front.destructible.health < front.destructible.maxHealth, "the local soldier's shots did no damage");
     }
 
     [Fact]
@@ -127,6 +127,14 @@ public class GameplayTests
         Assert.Equal(0f, victim.destructible.shield);
         Assert.Equal(100 - (dealt - 10 - 5), victim.destructible.health, 3);
         Assert.Equal(1, RPCsTo(_remote, "Damaged"));
+
+        // a launch message that comes 0.5 s late: the projectile makes up that time in its first step
+        dealt = 0;
+        shooter.GetComponent<PhotonView>().RPCAs(_remote, "ProjectileLaunchedRPC", PhotonTargets.Others,
+            (byte)0, muzzle, victim.destructible.aimingTransform.position, (float)PhotonNetwork.time - 0.5f);
+        Engine.Step(0.05f);
+        Assert.Empty(Object.FindObjectsOfType<Projectile>());
+        Assert.True(Engine.RunUntil(() => dealt > 0, 0.25f), "the late shot did no damage");
     }
 
     [Fact]

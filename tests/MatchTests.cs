@@ -142,6 +142,10 @@ public class MatchTests
         Assert.Equal(mark, Game.teamBlueMark);
         Assert.Equal(0, NetPlayer.localPlayer.teamId);
 
+        PhotonNetwork.RemoveRemotePlayer(Join("Dan", mark));   // leaves while the room waits: its place is free again
+        Engine.Step(0.05f);
+        Assert.Single(Game.state.teams[0].players);
+
         var friend = Join("Ann", mark);
         var stranger = Join("Zed");
         var friend2 = Join("Ben", mark);
@@ -153,12 +157,48 @@ public class MatchTests
         var alien = Join("Eve");
         Assert.Equal((int)BaseNetTeamGame.KickReason.NotAllowedForThisGame, alien.receivedRPCs.Single(r => r.Key == "KickRPC").Value[0]);
 
-        // a kicked client shows the reason and leaves
+        // only the master client kicks: a kick from another player does nothing; the master's kick (here: its own) shows the reason and leaves
         Game.GetComponent<PhotonView>().RPCAs(friend, "KickRPC", PhotonNetwork.player, (int)BaseNetTeamGame.KickReason.NoMoreRoomInTeam);
+        Assert.True(PhotonNetwork.connected);
+        Assert.NotEqual(GameStateInfo.State.Kicked, Game.state.state);
+        Game.GetComponent<PhotonView>().RPC("KickRPC", PhotonNetwork.player, (int)BaseNetTeamGame.KickReason.NoMoreRoomInTeam);
         Assert.Equal(L("NoMoreRoomInTeam"), Text("MessageLabel"));
         Assert.False(PhotonNetwork.connected);
         Click("OkButton");
         Until(() => Shown("MainUI"), "not back at the menu");
+    }
+
+    [Fact]
+    public void WhenTheMasterOfARoomThatNeverStartedLeavesTheRoomKeepsWaiting()
+    {
+        TestSetup.FreshEngine();
+        using var server = GameServerStandIn.Start();
+        TestSetup.BootToMenu(server);
+        Click("PlayButton");
+        Click("CreateRoomButton");
+        Click("YesButton");
+        Until(() => Game != null, "no game mode");
+        Engine.Step(0.05f);
+        string mark = (string)PhotonNetwork.room.customProperties["C0"];
+        var ann = Join("Ann", mark);   // the friends' team only: the match waits for the other team
+        Click("BackButton");
+        Until(() => Shown("MainUI"), "not back at the menu");   // Ann is the room's master now
+        Engine.Run(180, 0.5f);   // longer than a match lasts, while the room never started one
+
+        Click("PlayButton");
+        Click("JoinRoomButton");
+        Assert.True(dfHost.Type("InputTextbox", mark));
+        Click("OkButton");
+        Until(() => PhotonNetwork.room != null && Engine.loadedLevel == "Level_1", "not back in the room");
+        Assert.False(PhotonNetwork.isMasterClient);
+        PhotonNetwork.InstantiateAs(null, "GameModes/DeathmatchGameMode", Vector3.zero, Quaternion.identity, 0, null);   // Ann's game mode
+        Engine.Step(0.05f);
+        PhotonNetwork.room.SetCustomProperties(new Hashtable { { "last_hb", PhotonNetwork.time } });   // Ann's heartbeat
+        PhotonNetwork.RemoveRemotePlayer(ann);
+        Engine.Run(0.5f);
+        Assert.True(PhotonNetwork.isMasterClient);
+        Assert.Equal(GameStateInfo.State.WaitingPlayers, Game.state.state);
+        Assert.False(Shown("EndMatchPopup"));
     }
 
     [Fact]

@@ -425,7 +425,7 @@ namespace ZenriRo.MPShooter
 		}
 
 		virtual protected void OnPhotonPlayerDisconnected(PhotonPlayer player) {
-			if(state.state == GameStateInfo.State.InProgress) {
+			if(state.state == GameStateInfo.State.InProgress || state.state == GameStateInfo.State.WaitingPlayers) {
 				GamePlayerInfo playerInfo = state.RemovePlayer(player);
 				UpdateGameScoreByPlayerScore(null, 0);
 				UpdateGameFragsByPlayerFrags(null, 0);
@@ -439,7 +439,7 @@ namespace ZenriRo.MPShooter
 			Debug.Log("OnMasterClientSwitched");
 			OnScoresChanged();
 			OnFragsChanged();
-			if(matchRestTime <=0) {
+			if(cfg.timeLimitSec > 0 && isTimelimitSet && matchRestTime <=0) {
 				OnTimeLimit();
 			}
 		}	
@@ -550,7 +550,10 @@ namespace ZenriRo.MPShooter
 		#endregion
 		#region "RPC"
 
-		[RPC] protected void KickRPC(int kickReason) {
+		[RPC] protected void KickRPC(int kickReason, PhotonMessageInfo info) {
+			if(!info.sender.isMasterClient && !info.sender.isLocal) {
+				return;
+			}
 			Debug.LogWarning("KickRPC "+(KickReason)kickReason);
 			state.state = GameStateInfo.State.Kicked;
 			state.kickReason = (KickReason)kickReason;

@@ -115,6 +115,7 @@ namespace ZenriRo.MPShooter
 
         void OnDownloadError(string obj)
         {
+            StartGame(string.Empty);
         }
 
         #endregion

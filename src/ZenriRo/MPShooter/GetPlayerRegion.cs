@@ -16,15 +16,15 @@ namespace ZenriRo.MPShooter
 			string apiUrl = "http://api.hostip.info/country.php";
 			if(forceCheck || !PlayerPrefs.HasKey(playerPrefsKey))
 			{				
-				// With no web helper and no callback, this check is skipped and the next line
-				// throws.
-				if(SimpleWWWText.instance == null && resultRegion != null)
+				if(SimpleWWWText.instance == null)
 				{
-					resultRegion(defaultRegion);
+					if(resultRegion != null)
+						resultRegion(defaultRegion);
 					return;
 				}
 				SimpleWWWText.instance.GetHTML(apiUrl, (string resRegion) => {
-						resultRegion(resRegion);
+						if(resultRegion != null)
+							resultRegion(resRegion);
 						PlayerPrefs.SetString(playerPrefsKey, resRegion);
 				  } );						
 			}

@@ -253,7 +253,7 @@ namespace ZenriRo.MPShooter
             {
                 newWeapon.onProjectileLaunched += OnWeaponProjectileLaunched;
                 newWeapon.onWeaponUsed			+= OnWeaponUsed;
-                newWeapon.isHitAllowedFunc = (d => false);
+                newWeapon.isHitAllowedFunc = (d => true);
             }
         }
 
@@ -458,7 +458,7 @@ namespace ZenriRo.MPShooter
             if(weapon != null)
             {
                 WeaponTarget target = new WeaponTarget(targetPos);
-                float latency = launchTime - (float)PhotonNetwork.time;
+                float latency = (float)PhotonNetwork.time - launchTime;
                 weapon.LaunchProjectileToTarget(startPos, target, latency);
             }
         }
