@@ -150,13 +150,57 @@ public class GameplayTests
         Assert.InRange(healed, 30f, 40f);
         Assert.InRange(halfWay, healed * 0.3f, healed * 0.7f);
 
-        actor.affectsManager.AddAffect(Cfg<ComplexWeaponAffectCfg>("SpeedBoost"), 1, hit);
+        actor.affectsManager.enabled = false;       // switched off and on: still one update loop
+        actor.affectsManager.enabled = true;
+        var boost = actor.affectsManager.AddAffect(Cfg<ComplexWeaponAffectCfg>("SpeedBoost"), 1, hit);
         actor.affectsManager.AddAffect(Cfg<ComplexWeaponAffectCfg>("JumpBoost"), 1, hit);
+        Assert.Equal(Time.time + 10f, boost.endTime, 3);
         Assert.Equal(7.5f, actor.movementController.speed, 3);
         Assert.Equal(10f, actor.movementController.jumpSpeed, 3);
-        Engine.Run(10.5f);
+        Engine.Run(6f);
+        Assert.Equal(7.5f, actor.movementController.speed, 3);
+        Engine.Run(4.5f);
         Assert.Equal(5f, actor.movementController.speed, 3);
         Assert.Equal(8f, actor.movementController.jumpSpeed, 3);
+        Assert.Equal(10f, actor.movementController.maxVertSpeed, 3);
+        int recomputes = 0;                          // a later change of the chains reaches no ended affect
+        foreach (var chain in new[] { "speed", "jump" })
+            actor.affectsManager.GetModChain(chain).AddMod((b, v) => { recomputes++; return v; });
+        Assert.Equal(0, recomputes);
+    }
+
+    [Fact]
+    public void SetWeaponHangsTheNewWeaponOnTheActorAndHandsBackTheOldOne()
+    {
+        TestSetup.FreshEngine();
+        Env.configs.Load(string.Empty);
+        var actor = new GameObject("Dummy").AddComponent<Actor>();     // no weapon joint
+        var pistol = WeaponConstructor.Create(Cfg<WeaponCfg>("Pistol_1"));
+        var rifle = WeaponConstructor.Create(Cfg<WeaponCfg>("Rifle_1"));
+        Weapon replaced = null;
+        actor.onWeaponChanged += (slot, old, now) => replaced = old;
+
+        Assert.Null(actor.SetWeapon(Actor.WeaponSlots.PrimaryWeapon, pistol));
+        Assert.Same(pistol, actor.SetWeapon(Actor.WeaponSlots.PrimaryWeapon, rifle));
+        Assert.Same(pistol, replaced);
+        Assert.Same(actor.transform, rifle.transform.parent);
+        Assert.False(pistol.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AnObjectResetAfterDeathTakesHitsAndDiesAgain()
+    {
+        TestSetup.FreshEngine();
+        var crate = new GameObject("Crate").AddComponent<Destructible>().Setup(50, 0, 0, 0, 0);
+        int deaths = 0;
+        crate.onDie += (d, hit) => deaths++;
+        Engine.Step(0.05f);
+
+        crate.Damage(100, null);
+        crate.Reset(false);
+        Assert.Equal(20f, crate.Damage(20, null));
+        crate.Damage(100, null);
+        Assert.Equal(2, deaths);
     }
 
     [Fact]

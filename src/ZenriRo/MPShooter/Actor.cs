@@ -280,8 +280,8 @@ namespace ZenriRo.MPShooter
             Weapon item = null;
             _itemsWaitingEvent.TryGetValue(eventName, out item);
 			if (item != null) {
-				// The entry is not removed, so repeated events of the same name use the weapon
-				// again.
+				// The entry is removed, so each deferred use fires once.
+				_itemsWaitingEvent.Remove(eventName);
 				item.Use ();
 			}
 		}

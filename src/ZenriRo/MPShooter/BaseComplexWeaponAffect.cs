@@ -68,8 +68,8 @@ namespace ZenriRo.MPShooter
 		{
 			get
 			{
-				// Adds the remaining live time and the full duration, not the current time.
-				return _liveTime + cfg.duration;
+				// The moment the affect ends: the current time plus the remaining live time.
+				return Time.time + _liveTime;
 			}
 		}
 		
@@ -83,8 +83,8 @@ namespace ZenriRo.MPShooter
 		
 		public virtual void OnRemove()
 		{
-			// An affect with no primitives returns early, so onAffectRemoved is not raised for it.
-			if (_primitiveAffects.Count <= 0)
+			// An affect with no primitives and no removal listeners has nothing to do.
+			if (_primitiveAffects.Count <= 0 && onAffectRemoved == null)
 			{
 				return;
 			}

@@ -239,7 +239,8 @@ namespace ZenriRo.MPShooter {
 
 		public void Reset(bool resetEvents)
 		{
-			// Refills health and shield but does not set isAlive back to true.
+			// Refills health and shield and brings the object back to life.
+			isAlive = true;
 			_health = maxHealth;
 			_shield = maxShield;
 			// animation hard stop

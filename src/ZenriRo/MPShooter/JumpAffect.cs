@@ -24,8 +24,8 @@ namespace ZenriRo.MPShooter
 		{
 			base.OnRemove();
 			
-			_targetManager.GetModChain("jump").onChainChanged += OnModChainChanged;
 			_targetManager.GetModChain("jump").RemoveMod(SpeedMod);
+			_targetManager.GetModChain("jump").onChainChanged -= OnModChainChanged;
 		}
 		
 		float SpeedMod(float baseVal, float modVal)
@@ -43,9 +43,10 @@ namespace ZenriRo.MPShooter
 			if (baseCfg != null && curCfg != null)
 			{
 				curCfg.jumpSpeed = chain.CalcModifiedValue(baseCfg.jumpSpeed);
+				curCfg.maxVertSpeed = baseCfg.maxVertSpeed;
 				
 				// Max vertical speed scales with the jump ratio, but only when jump speed rises
-				// above base.
+				// above base; otherwise it stays at base.
 				if (baseCfg.jumpSpeed != 0f && curCfg.jumpSpeed > baseCfg.jumpSpeed)
 				{
 					curCfg.maxVertSpeed = baseCfg.maxVertSpeed * curCfg.jumpSpeed / baseCfg.jumpSpeed;

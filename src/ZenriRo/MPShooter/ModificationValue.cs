@@ -56,7 +56,7 @@ namespace ZenriRo.MPShooter
             cfgStr = cfgStr.Replace(",", ".");
             // When parsing fails, TryParse leaves the value at 0 and the action detected above is
             // kept.
-            float.TryParse(cfgStr, out _value);
+            float.TryParse(cfgStr, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _value);
             if (_modAction == ModAction.Percent)
             {
                 // Percent is kept as a factor: "%150" becomes 1.5, so the original value is

@@ -22,8 +22,8 @@ namespace ZenriRo.MPShooter
 		{
 			base.OnRemove();
 			
-			_targetManager.GetModChain("speed").onChainChanged += OnModChainChanged;
 			_targetManager.GetModChain("speed").RemoveMod(SpeedMod);
+			_targetManager.GetModChain("speed").onChainChanged -= OnModChainChanged;
 		}
 		
 		float SpeedMod(float baseVal, float modVal)

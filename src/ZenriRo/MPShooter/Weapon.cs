@@ -201,6 +201,15 @@ namespace ZenriRo.MPShooter
 			onAffectAppliedOnOwner = null;
 		}
 		
+		// The drop muzzle object is not a child of the weapon, so it is destroyed with it here.
+		void OnDestroy()
+		{
+			if (_dropMuzzleTransform != null)
+			{
+				Destroy(_dropMuzzleTransform.gameObject);
+			}
+		}
+		
 		void UpdateHitInfo()
 		{
 			if (owner != null)
@@ -440,9 +449,9 @@ namespace ZenriRo.MPShooter
 			Transform itemJoint = FindTransform(targetGameobject, jointName, string.Empty);
 			if (itemJoint == null)
 			{
-				// Without the joint the weapon is parented to itself. The empty default name in
-				// FindTransform only matches a transform with an empty name.
-				itemJoint = transform;
+				// Without the joint the weapon is parented to the target object itself. The empty
+				// default name in FindTransform only matches a transform with an empty name.
+				itemJoint = targetGameobject.transform;
 			}
 			
 			// Attach item to hand

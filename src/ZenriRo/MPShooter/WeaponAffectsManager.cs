@@ -76,6 +76,7 @@ namespace ZenriRo.MPShooter
 
         void OnDisable()
         {
+            StopAllCoroutines();
         }
 
         private IEnumerator UpdateCoroutine()
