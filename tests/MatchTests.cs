@@ -125,18 +125,24 @@ public class MatchTests
         Assert.Single(bob.receivedRPCs, r => r.Key == "StartMatchRPC");
     }
 
+    /// <summary>From the main menu: creates a room for friends and answers its mark.</summary>
+    static string CreateRoom()
+    {
+        Click("PlayButton");
+        Click("CreateRoomButton");
+        Click("YesButton");
+        Until(() => Game != null, "no game mode");
+        Engine.Step(0.05f);
+        return (string)PhotonNetwork.room.customProperties["C0"];
+    }
+
     [Fact]
     public void ACreatedRoomTakesPlayersByItsMarkAndKicksTheOthers()
     {
         TestSetup.FreshEngine();
         using var server = GameServerStandIn.Start();
         TestSetup.BootToMenu(server);
-        Click("PlayButton");
-        Click("CreateRoomButton");
-        Click("YesButton");
-        Until(() => Game != null, "no game mode");
-        Engine.Step(0.05f);
-        string mark = (string)PhotonNetwork.room.customProperties["C0"];
+        string mark = CreateRoom();
         Assert.Matches("^[0-9]{4}$", mark);
         Assert.Equal("pwf_" + mark, PhotonNetwork.room.name);
         Assert.Equal(mark, Game.teamBlueMark);
@@ -174,12 +180,7 @@ public class MatchTests
         TestSetup.FreshEngine();
         using var server = GameServerStandIn.Start();
         TestSetup.BootToMenu(server);
-        Click("PlayButton");
-        Click("CreateRoomButton");
-        Click("YesButton");
-        Until(() => Game != null, "no game mode");
-        Engine.Step(0.05f);
-        string mark = (string)PhotonNetwork.room.customProperties["C0"];
+        string mark = CreateRoom();
         var ann = Join("Ann", mark);   // the friends' team only: the match waits for the other team
         Click("BackButton");
         Until(() => Shown("MainUI"), "not back at the menu");   // Ann is the room's master now
