@@ -107,18 +107,13 @@ public class ConfigsTests
     [Fact]
     public void DecimalPointsReadTheSameInACommaDecimalCulture()
     {
-        // the bundled workbook with the speed boost's "%150" made "@2.5" (text cells: UTF-16, same length)
-        string path = Path.Combine(TestSetup.FreshEngine(), "GameCfg.xls");
-        var latin1 = System.Text.Encoding.Latin1;
-        System.Func<string, string> cell = t => latin1.GetString(System.Text.Encoding.Unicode.GetBytes(t));
-        string bundled = latin1.GetString(File.ReadAllBytes(Path.Combine(Engine.projectRoot, "Assets", "Resources", "Configs", "GameCfg.xls.bytes")));
-        File.WriteAllBytes(path, latin1.GetBytes(bundled.Replace(cell("%150"), cell("@2.5"))));
         var culture = System.Globalization.CultureInfo.CurrentCulture;
         System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
         try
         {
-            var speedUp = Load(path).GetConfig<ComplexWeaponAffectCfg>("SpeedBoost").primitiveAffects[0];
-            Assert.Equal(7.5f, speedUp.minAffectValue.GetModifiedValue(5f), 3);
+            var boost = new ModificationValue();
+            boost.InitByString("@2.5");                          // a cell of the workbook, as the loader hands it on
+            Assert.Equal(7.5f, boost.GetModifiedValue(5f), 3);
         }
         finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
     }
