@@ -47,21 +47,21 @@ namespace SmartBinder.Unity
             // must follow directly under it.
             int ind = name.IndexOf('/');
             // A path that starts with '/' (index 0) is treated as one whole name, not split.
-            string name1 = ind > 0 ? name.Substring(0, ind) : name;
-            string name2 = ind > 0 ? name.Substring(ind + 1, name.Length - (ind + 1)) : null;
+            string firstSegment = ind > 0 ? name.Substring(0, ind) : name;
+            string restOfPath = ind > 0 ? name.Substring(ind + 1, name.Length - (ind + 1)) : null;
             // The result includes parent itself, so the first segment can name the start object.
             Transform[] childs = parent.GetComponentsInChildren<Transform>();
             foreach (Transform t in childs)
             {
                 // The first match in GetComponentsInChildren order wins. If its rest of path is
                 // missing the result is null, and later objects with the same name are not tried.
-                if (t.name.Equals(name1))
+                if (t.name.Equals(firstSegment))
                 {
-                    if (string.IsNullOrEmpty(name2))
+                    if (string.IsNullOrEmpty(restOfPath))
                     {
                         return t;
                     }
-                    return t.Find(name2);
+                    return t.Find(restOfPath);
                 }
             }
             return null;
@@ -104,9 +104,9 @@ namespace SmartBinder.Unity
             // if specified by _componentType extract it
             if (_componentType != null)
             {
-                List<object> names = ret;
+                List<object> gameObjects = ret;
                 ret = new List<object>();
-                foreach (object  t in names)
+                foreach (object  t in gameObjects)
                 {
                     GameObject go = t as GameObject;
                     // ret holds only GameObjects at this point, so the cast never fails.
