@@ -82,8 +82,7 @@ namespace SmartBinder
             // The owner files the returned action under the model root's list and runs it on
             // update and unbind.
             BindActionInfo info = new BindActionInfo(owner, modelObject, targetViewObject);
-            CustomBindAction customBindAction = new CustomBindAction(info, sourceValue,targetValue);
-            return customBindAction;
+            return new CustomBindAction(info, sourceValue,targetValue);
         }
     }
 }

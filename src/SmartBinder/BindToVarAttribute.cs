@@ -149,8 +149,7 @@ namespace SmartBinder
 
             BindActionInfo info = new BindActionInfo(owner, modelObject, targetViewObject);
             // There is no remove action, so unbinding leaves the last copied value in place.
-            CustomBindAction customBindAction = new CustomBindAction(info, sourceToTarget);
-            return customBindAction;
+            return new CustomBindAction(info, sourceToTarget);
         }
     }
 }

@@ -19,8 +19,7 @@ namespace SmartBinder
             }
             // Only subclasses match: System.Delegate itself is not its own subclass, so a member
             // typed plainly as Delegate returns false.
-            bool isSubclass = delegateType.IsSubclassOf(typeof(Delegate));
-            return isSubclass;
+            return delegateType.IsSubclassOf(typeof(Delegate));
         }
 
         /// <summary>

@@ -29,8 +29,7 @@ namespace SmartBinder.Unity
         /// </summary>
         public override object[] GetTargets(object viewSubParent, object viewRoot, Action<string> errorLogCallback)
         {
-            object[] ret = base.GetTargets(viewSubParent, viewRoot, errorLogCallback);
-            return ret;
+            return base.GetTargets(viewSubParent, viewRoot, errorLogCallback);
         }
 
         public IBindAction CreateBindAction(SmartMVBinder owner, object targetViewObject, 
