@@ -10,8 +10,8 @@ public class SimpleOnJoinSpawner : UnityEngine.MonoBehaviour
     {
       // Entries lacking a prefab or spawn point are skipped; the network spawn goes by the
       // prefab's name.
-      if ((Object) spawn.prefab != (Object) null && (Object) spawn.spawnPoint != (Object) null)
-        PhotonNetwork.Instantiate(((Object) spawn.prefab).name, spawn.spawnPoint.position, spawn.spawnPoint.rotation, 0);
+      if (spawn.prefab != null && spawn.spawnPoint != null)
+        PhotonNetwork.Instantiate(spawn.prefab.name, spawn.spawnPoint.position, spawn.spawnPoint.rotation, 0);
     }
   }
 
