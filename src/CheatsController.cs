@@ -150,8 +150,8 @@ public class CheatsController : MonoBehaviour
     /// </summary>
     private void FixWindowSizeToResolution()
     {
-        float heightKoef = (float)Screen.height / (float)targetResolutionY;
-        float widthKoef = (float)Screen.width / (float)targetResolutionX;
+        float heightKoef = (float)Screen.height / targetResolutionY;
+        float widthKoef = (float)Screen.width / targetResolutionX;
 
         windowWidth *= widthKoef;
         windowHeight *= heightKoef;
@@ -164,8 +164,8 @@ public class CheatsController : MonoBehaviour
     /// </summary>
     private void FixButtonSizeToResolution()
     {
-        float heightKoef = (float)Screen.height / (float)targetResolutionY;
-        float widthKoef = (float)Screen.width / (float)targetResolutionX;
+        float heightKoef = (float)Screen.height / targetResolutionY;
+        float widthKoef = (float)Screen.width / targetResolutionX;
 
         cheatsButtonRect = new Rect(cheatsButtonRect.x * widthKoef,
                                     cheatsButtonRect.y * heightKoef,
