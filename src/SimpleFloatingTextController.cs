@@ -48,8 +48,7 @@ public static class SimpleFloatingTextController
 		{
 			// Position is set right after activation, so OnEnable runs at the old position.
 			inst = _instancesCache.ActivateInstance ();
-			Transform particle = inst.transform;
-			particle.position = pos;
+			inst.transform.position = pos;
 		}
 
 		if (inst != null) return inst.GetComponent<SimpleFloatingText>();

@@ -49,8 +49,7 @@ public static class UIFloatingTextController
 				if (prefab != null) {
 						FindUIRoot ();
 
-						GameObject temp = _uiRoot.AddPrefab (prefab).gameObject;
-						fShow = temp.GetComponent<FloatingText> ();
+						fShow = _uiRoot.AddPrefab (prefab).gameObject.GetComponent<FloatingText> ();
 						
 
 				} else {
