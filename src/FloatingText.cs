@@ -149,8 +149,8 @@ public class FloatingText : MonoBehaviour {
 
 			// Shifts up by up to 20 GUI units on top of the freshly reprojected position, e.g. 10
 			// at half time.
-			float zoomFactor = (effectCurrentTimeFactor * px);
-			pos.y -= zoomFactor;
+			float shift = (effectCurrentTimeFactor * px);
+			pos.y -= shift;
 			_currentControl.RelativePosition = pos;
 		}
 
@@ -200,40 +200,40 @@ public class FloatingText : MonoBehaviour {
 
 		if (_effectType == FloatingTextEffectType.ScaleUp) 
 		{
-			Vector3 pos = _currentControl.transform.localScale;
-			pos.x = result;
-			pos.y = result;
-			pos.z = 1f;
-			_currentControl.transform.localScale = pos;
+			Vector3 scale = _currentControl.transform.localScale;
+			scale.x = result;
+			scale.y = result;
+			scale.z = 1f;
+			_currentControl.transform.localScale = scale;
 		}
 
 		if (_effectType == FloatingTextEffectType.ScaleDown) 
 		{
-			Vector3 pos = _currentControl.transform.localScale;
-			pos.x = (1f - effectCurrentTimeFactor) * _effectFactor;
-			pos.y = (1f - effectCurrentTimeFactor) * _effectFactor;
-			pos.z = 1f;
-			_currentControl.transform.localScale = pos;
+			Vector3 scale = _currentControl.transform.localScale;
+			scale.x = (1f - effectCurrentTimeFactor) * _effectFactor;
+			scale.y = (1f - effectCurrentTimeFactor) * _effectFactor;
+			scale.z = 1f;
+			_currentControl.transform.localScale = scale;
 		}
 		
 		if (_effectType == FloatingTextEffectType.Pop) 
 		{
-			Vector3 pos = _currentControl.transform.localScale;
+			Vector3 scale = _currentControl.transform.localScale;
 			if(effectCurrentTimeFactor<0.5f)
 			{
 				// Scale climbs to effectFactor at the midpoint, then shrinks back toward zero.
-				pos.x = result*2f;
-				pos.y = result*2f;
-				pos.z = 1f;
+				scale.x = result*2f;
+				scale.y = result*2f;
+				scale.z = 1f;
 			}
 			else
 			{
-				pos.x = (1f - effectCurrentTimeFactor) * _effectFactor*2f;
-				pos.y = (1f - effectCurrentTimeFactor) * _effectFactor*2f;
-				pos.z = 1f;
+				scale.x = (1f - effectCurrentTimeFactor) * _effectFactor*2f;
+				scale.y = (1f - effectCurrentTimeFactor) * _effectFactor*2f;
+				scale.z = 1f;
 
 			}
-			_currentControl.transform.localScale = pos;
+			_currentControl.transform.localScale = scale;
 		}
 	}
 
