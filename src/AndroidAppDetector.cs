@@ -16,7 +16,7 @@ public class AndroidAppDetector {
 						int GET_ACTIVITIES = 0x00000001;
 						// getPackageInfo throws when the package is missing, so reaching the next line
 						// means it is installed.
-						using (AndroidJavaObject name = pm.Call<AndroidJavaObject>("getPackageInfo", packageName, GET_ACTIVITIES))
+						using (AndroidJavaObject packageInfo = pm.Call<AndroidJavaObject>("getPackageInfo", packageName, GET_ACTIVITIES))
 							found = true;
 					}
 				}
