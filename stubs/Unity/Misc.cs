@@ -1,6 +1,5 @@
 // Stand-in for Unity's services: Time, Debug, Application, PlayerPrefs, Resources and assets, Input,
-// Screen, SystemInfo, WWW/WWWForm (real HTTP), and the plain rendering/audio/animation components
-// that keep the values set and draw nothing.
+// Screen, SystemInfo and WWW/WWWForm (real HTTP).
 using System;
 using System.Collections.Generic;
 using System.IO;
