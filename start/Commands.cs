@@ -26,8 +26,8 @@ static class Commands
                 else if (!dfHost.Click(arg)) Console.WriteLine("no shown, enabled control " + arg);
                 break;
             case "press":
-                var pr = arg.Split(' ');
-                if (!dfHost.Press(pr[0], pr.Length < 2 || pr[1] == "down")) Console.WriteLine("no shown, enabled control " + pr[0]);
+                var pressArgs = arg.Split(' ');
+                if (!dfHost.Press(pressArgs[0], pressArgs.Length < 2 || pressArgs[1] == "down")) Console.WriteLine("no shown, enabled control " + pressArgs[0]);
                 break;
             case "join":
                 var joined = PhotonNetwork.AddRemotePlayer(arg);
@@ -35,12 +35,12 @@ static class Commands
                 else joined.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "nick", arg } }); // as its client's Matchmaker does
                 break;
             case "type":
-                var t = arg.Split(new[] { ' ' }, 2);
-                if (!dfHost.Type(t[0], t.Length > 1 ? t[1] : "")) Console.WriteLine("no shown, enabled textbox " + t[0]);
+                var typeArgs = arg.Split(new[] { ' ' }, 2);
+                if (!dfHost.Type(typeArgs[0], typeArgs.Length > 1 ? typeArgs[1] : "")) Console.WriteLine("no shown, enabled textbox " + typeArgs[0]);
                 break;
             case "key":
-                var k = arg.Split(' ');
-                Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), k[0], true), k.Length < 2 || k[1] == "down");
+                var keyArgs = arg.Split(' ');
+                Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), keyArgs[0], true), keyArgs.Length < 2 || keyArgs[1] == "down");
                 break;
             default:
                 Console.WriteLine("commands: screen, click NAME, press NAME down|up, type NAME TEXT, key KEY down|up, join NAME, wait SECONDS, quit");
