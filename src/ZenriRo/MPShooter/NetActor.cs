@@ -406,13 +406,13 @@ namespace ZenriRo.MPShooter
             }
             if(instantiationData.Length > 3)
             {
-                string visualPrefabName = instantiationData[3] as string;
-                _consumableAbilityCfg = Env.configs.GetConfig<ConsumeableAbilityCfg>(visualPrefabName);
+                string abilityId = instantiationData[3] as string;
+                _consumableAbilityCfg = Env.configs.GetConfig<ConsumeableAbilityCfg>(abilityId);
             }
             if(instantiationData.Length > 4)
             {
-                string visualPrefabName = instantiationData[4] as string;
-                _customEquipmentCfg = Env.configs.GetConfig<CustomEquipmentCfg>(visualPrefabName);
+                string equipmentId = instantiationData[4] as string;
+                _customEquipmentCfg = Env.configs.GetConfig<CustomEquipmentCfg>(equipmentId);
                 ApplyCustomEquipment();
             }
             if(instantiationData.Length > 0)
