@@ -323,8 +323,8 @@ namespace ZenriRo.MPShooter
 
 		void UpdateVerticalPosition(float dt)
 		{
-			Vector3 forward = _transform.up;
-			position += forward * _verticalSpeed * dt;
+			Vector3 up = _transform.up;
+			position += up * _verticalSpeed * dt;
 		}
 
 		void UpdateVerticalSpeedByJump()
