@@ -76,17 +76,15 @@ namespace ZenriRo.MPShooter
             dir = GetNormalized2DVector(dir);
 
             Destructible target = null;
-            float minDistSq = float.MaxValue;
+            float minDistance = float.MaxValue;
 
             float minConeAngleCos = Mathf.Cos(coneAngle / 2 * Mathf.Deg2Rad);
             
             foreach (var d in destructibles)
             {
                 var attackVector = Get2DVector(d.aimingTransform.position - muzzlePos);
-                // This holds the plain distance, not the square; it is compared only with itself,
-                // so the nearest target is still found.
-                var distSq = attackVector.magnitude;
-                if (distSq >= minDistSq)
+                var distance = attackVector.magnitude;
+                if (distance >= minDistance)
                     continue; // enemy further then last best one
 
                 attackVector.Normalize();
@@ -95,7 +93,7 @@ namespace ZenriRo.MPShooter
                     continue;// enemy out of cone
 
                 // okay, its our best target for now
-                minDistSq = distSq;
+                minDistance = distance;
                 target = d;
             }
 
