@@ -37,8 +37,7 @@ namespace ZenriRo.MPShooter
 		{
 			get
 			{
-				WeaponCfg weaponCfg = new WeaponCfg();				
-				return weaponCfg;
+				return new WeaponCfg();
 			}
 		}
 

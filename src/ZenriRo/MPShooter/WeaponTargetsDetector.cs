@@ -36,7 +36,7 @@ namespace ZenriRo.MPShooter
         public static List<Destructible> GetHitableDestructiblesInRange2D(Vector3 muzzlePos, float distance, int hitLayerMask)
         {
             float sqDist = distance * distance;
-            var findRes = Destructible.FindDamageables((Destructible a) => 
+            return Destructible.FindDamageables((Destructible a) => 
             {
                 if (a.IsHitable(hitLayerMask))
                 {
@@ -45,8 +45,6 @@ namespace ZenriRo.MPShooter
                 }
                 return false;
             });
-
-            return findRes;  
         }
 
         public static List<Destructible> RemoveDestructiblesOutOfCone2D(Vector3 muzzlePos, Vector3 dir, float coneAngle, List<Destructible> destructibles)

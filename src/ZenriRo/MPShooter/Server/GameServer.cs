@@ -268,8 +268,7 @@ namespace ZenriRo.MPShooter.Server
 		{
 			try {
 				var serializer = new XmlSerializer (typeof(T));
-				var obj = (T)serializer.Deserialize (new StringReader (xml));
-				return obj;
+				return (T)serializer.Deserialize (new StringReader (xml));
 			} catch (Exception e) {
 				Debug.LogException (e);
 				return default(T);
