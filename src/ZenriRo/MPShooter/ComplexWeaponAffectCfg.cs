@@ -26,9 +26,6 @@ namespace ZenriRo.MPShooter
 		public bool visible;
 		
 		public string iconName = string.Empty;
-		/// <summary>
-		/// Not read by the files here.
-		/// </summary>
 		public bool replacePrev;
 		public float duration;
 		
