@@ -36,7 +36,7 @@ namespace ZenriRo.MPShooter
         public static List<Destructible> GetHitableDestructiblesInRange2D(Vector3 muzzlePos, float distance, int hitLayerMask)
         {
             float sqDist = distance * distance;
-            var findRes = Destructible.FindDamageables((Destructible a) => 
+            return Destructible.FindDamageables((Destructible a) => 
             {
                 if (a.IsHitable(hitLayerMask))
                 {
@@ -45,8 +45,6 @@ namespace ZenriRo.MPShooter
                 }
                 return false;
             });
-
-            return findRes;  
         }
 
         public static List<Destructible> RemoveDestructiblesOutOfCone2D(Vector3 muzzlePos, Vector3 dir, float coneAngle, List<Destructible> destructibles)
@@ -76,17 +74,15 @@ namespace ZenriRo.MPShooter
             dir = GetNormalized2DVector(dir);
 
             Destructible target = null;
-            float minDistSq = float.MaxValue;
+            float minDistance = float.MaxValue;
 
             float minConeAngleCos = Mathf.Cos(coneAngle / 2 * Mathf.Deg2Rad);
             
             foreach (var d in destructibles)
             {
                 var attackVector = Get2DVector(d.aimingTransform.position - muzzlePos);
-                // This holds the plain distance, not the square; it is compared only with itself,
-                // so the nearest target is still found.
-                var distSq = attackVector.magnitude;
-                if (distSq >= minDistSq)
+                var distance = attackVector.magnitude;
+                if (distance >= minDistance)
                     continue; // enemy further then last best one
 
                 attackVector.Normalize();
@@ -95,7 +91,7 @@ namespace ZenriRo.MPShooter
                     continue;// enemy out of cone
 
                 // okay, its our best target for now
-                minDistSq = distSq;
+                minDistance = distance;
                 target = d;
             }
 
