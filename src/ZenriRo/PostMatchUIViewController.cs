@@ -143,7 +143,7 @@ namespace ZenriRo
                                  levelEndXP,
                                  xpBeforeRewards,
                                  gameState.reward.totalXP,
-                                 (int)gameState.reward.totalSC,
+                                 gameState.reward.totalSC,
                                  HandleWinReward);    
 
             ProjectAnalytics.BattleResult(_ResultMsg, gameState.localPlayerInfo.frags, gameState.localPlayerInfo.deaths);

@@ -33,16 +33,16 @@ namespace ZenriRo
     {
       // A second instance destroys its whole GameObject, so only the first one awakened stays
       // reachable through instance.
-      if ((UnityEngine.Object) SimpleWWWText._instance != (UnityEngine.Object) null)
+      if (SimpleWWWText._instance != null)
       {
-        UnityEngine.Object.Destroy((UnityEngine.Object) this.gameObject);
+        UnityEngine.Object.Destroy(this.gameObject);
       }
       else
       {
         SimpleWWWText._instance = this;
         if (!this.dontDestroyOnLoad)
           return;
-        UnityEngine.Object.DontDestroyOnLoad((UnityEngine.Object) this.gameObject);
+        UnityEngine.Object.DontDestroyOnLoad(this.gameObject);
       }
     }
 
@@ -52,7 +52,7 @@ namespace ZenriRo
       {
         if (onResult != null)
           onResult("error: BUSY");
-        Debug.LogError((object) "SimpleWWWText is busy now. You should check isBusy flag before invoke.");
+        Debug.LogError("SimpleWWWText is busy now. You should check isBusy flag before invoke.");
         return;
       }
       // Only one callback is held at a time; the isBusy check above keeps a second request from
@@ -64,7 +64,7 @@ namespace ZenriRo
     private IEnumerator HandleWWW(string url)
     {
       this._downloader = new WWW(url);
-      Debug.Log((object) ("SimpleWWWText:  " + this._downloader.url));
+      Debug.Log("SimpleWWWText:  " + this._downloader.url);
       yield return this._downloader;
       // The callback gets only the downloaded text; the downloader's error state is never passed
       // on.
