@@ -69,14 +69,12 @@ namespace ZenriRo
 
         string GetFilePath(int index)
         {
-            var ret = folderPath + _filesForDownload[index].name;
-            return ret;
+            return folderPath + _filesForDownload[index].name;
         }
 
         string GetFilePath(string filename)
         {
-            var ret = folderPath + filename;
-            return ret;
+            return folderPath + filename;
         }
 
         void CreateCacheDirectory()
@@ -244,8 +242,7 @@ namespace ZenriRo
             {
                 using (FileStream fileStream = File.OpenRead(filename))
                 {
-                    string hash = BitConverter.ToString(sha1.ComputeHash(fileStream)).Replace("-", string.Empty).ToLower();
-                    return hash;
+                    return BitConverter.ToString(sha1.ComputeHash(fileStream)).Replace("-", string.Empty).ToLower();
                 }
             }
         }

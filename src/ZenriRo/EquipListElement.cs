@@ -97,10 +97,8 @@ namespace ZenriRo
 
             string rootPath = "ItemsIcons";
             string path = string.Format("{0}/{1}", rootPath, name);
-            Texture2D texture = null;
-                texture = Resources.Load<Texture2D>(path);
 
-            return texture;
+            return Resources.Load<Texture2D>(path);
         }
 
         public void SetLevel(int level, int userLevel)

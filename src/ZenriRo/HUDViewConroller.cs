@@ -394,9 +394,7 @@ namespace ZenriRo
             }
             string folder = "ItemsIcons";
             string fullName = string.Format("{0}/{1}", folder, name);
-            Texture2D tex = null;
-            tex = Resources.Load<Texture2D>(fullName); 
-            return tex;
+            return Resources.Load<Texture2D>(fullName);
             
         }
 

@@ -257,9 +257,7 @@ namespace ZenriRo
             String resPath = "ItemsIcons";
             String itemPath = String.Format("{0}/{1}", resPath, name);
 
-            Texture2D texture = null;
-            texture = Resources.Load<Texture2D>(itemPath);
-            return texture;
+            return Resources.Load<Texture2D>(itemPath);
         }
 
         /// <summary>

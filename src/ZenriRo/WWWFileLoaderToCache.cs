@@ -205,8 +205,7 @@ namespace ZenriRo
 
 				string GenerateFullURLByIndex(int index)
 				{
-						var url = _filesForDownload[index].URL;
-						return url;
+						return _filesForDownload[index].URL;
 				}
 
 				bool CheckFilesIntegrity()
@@ -265,8 +264,7 @@ namespace ZenriRo
 						{
 								using (FileStream fileStream = File.OpenRead(filename))
 								{
-										var hashString = BitConverter.ToString(SHA256.ComputeHash(fileStream)).Replace("-", string.Empty).ToLower();								
-										return hashString;
+										return BitConverter.ToString(SHA256.ComputeHash(fileStream)).Replace("-", string.Empty).ToLower();
 								}
 						}
 				}
