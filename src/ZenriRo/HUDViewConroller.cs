@@ -689,13 +689,12 @@ namespace ZenriRo
 
         void OnChatLineAdded(string name, string newLine)
         {
-            // The variable is named yellow, but the color it holds is what the span uses. Lines
-            // without a name are added unstyled.
-            string yellow = "#00ffff";
+            // Lines without a name are added unstyled.
+            string nameColor = "#00ffff";
             string line;
             if(!string.IsNullOrEmpty(name))
             {
-                line = string.Format("<span style=\"color: {0}\"> {1}: </span> {2} \n", yellow, name, newLine);
+                line = string.Format("<span style=\"color: {0}\"> {1}: </span> {2} \n", nameColor, name, newLine);
             }
             else
             {
@@ -704,15 +703,15 @@ namespace ZenriRo
            
             _chatList.Add(line);
             int maxLines = 3;
-            int linksToDraw = 0;
+            int firstLineToDraw = 0;
             if(_chatList.Count - maxLines > 0)
             {
-                linksToDraw = _chatList.Count - maxLines;
+                firstLineToDraw = _chatList.Count - maxLines;
             }
             // The label is reset before the loop appends, so each call redraws the window instead
             // of adding to the old text.
             _chatLabel.Text = " ";
-            for(int i=linksToDraw; i<_chatList.Count; i++)
+            for(int i=firstLineToDraw; i<_chatList.Count; i++)
             {
                 _chatLabel.Text += _chatList[i];
             }
