@@ -133,8 +133,8 @@ namespace ZenriRo
             ProjectAnalytics.UsedButton("Equip", "BuyButton");
 
             if (_selectedInventoryElement != null) {
-                var element = _selectedInventoryElement.itemCfg;
-                var buyResult = Env.localUser.inventory.BuyItem(element);
+                var item = _selectedInventoryElement.itemCfg;
+                var buyResult = Env.localUser.inventory.BuyItem(item);
                 switch (buyResult) {
                     // When coins run short, a prompt offers the bank. Choosing yes closes every
                     // open window, this one included, before the bank is shown.
@@ -154,7 +154,7 @@ namespace ZenriRo
                 // The row and the info panel are refreshed after every result, not only Success,
                 // so stock and button states match the inventory even when the purchase was
                 // refused.
-                FillEquipListElement(_selectedInventoryElement, element);
+                FillEquipListElement(_selectedInventoryElement, item);
                 UpdateSelectedItemInfo();
             }
         }
