@@ -87,7 +87,7 @@ namespace ZenriRo
 
 
         [BindToControlMouseDown("NextControlOptionButton")]
-        void OnNextControlOptionCheckBox(dfControl control, dfMouseEventArgs mouseEvent)
+        void NextControlOptionButtonDown(dfControl control, dfMouseEventArgs mouseEvent)
         {
             // The index is not clamped here. The arrows are hidden at each end, which keeps it
             // within 0 to count minus 1.
@@ -97,7 +97,7 @@ namespace ZenriRo
         }
 
         [BindToControlMouseDown("PrevControlOptionButton")]
-        void OnPrevControlOptionCheckBox(dfControl control, dfMouseEventArgs mouseEvent)
+        void PrevControlOptionButtonDown(dfControl control, dfMouseEventArgs mouseEvent)
         {
             GameOptions.controlsOptionIndex--;
             UpdateControlsButtonsVisibility();
