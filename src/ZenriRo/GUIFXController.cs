@@ -32,7 +32,7 @@ namespace ZenriRo
 		/// </summary>
 		private static BaseGUIFX InstantinateFX (string prefabName)
 		{
-			BaseGUIFX hitFX = null;
+			BaseGUIFX guiFX = null;
 			dfGUIManager uiRoot = null;
 			GameObject prefabObject = null;
 			uiRoot = GetUIRoot();
@@ -41,7 +41,7 @@ namespace ZenriRo
 				prefabObject = UnityEngine.Object.Instantiate( Resources.Load( prefabName, typeof( GameObject ) ) ) as GameObject;
 				if (prefabObject != null)
 				{
-					hitFX = prefabObject.GetComponent<BaseGUIFX>();
+					guiFX = prefabObject.GetComponent<BaseGUIFX>();
 					dfControl fxControl = prefabObject.GetComponent<dfControl>();
 					// The fresh instance is parented under the root, then brought to front so it
 					// draws above open screens.
@@ -54,7 +54,7 @@ namespace ZenriRo
 					Debug.LogError("Can't instantinate GUIFX from prefab " + prefabName);
 				}
 			}
-			return hitFX;
+			return guiFX;
 		}
 		
 		

@@ -259,7 +259,7 @@ namespace ZenriRo
 			
 	        //try get uiRoot
 			dfGUIManager uiRoot = null;
-			GameObject uiRootGo = null;
+			GameObject popupGo = null;
 			
 			uiRoot = GetUIRoot();
 	        
@@ -268,11 +268,11 @@ namespace ZenriRo
 			{
 				// Instantiate fails with an exception if no prefab exists at prefabName; it does
 				// not return null.
-				uiRootGo = Instantiate(Resources.Load(prefabName, typeof(GameObject))) as GameObject;
-				if (uiRootGo != null)
+				popupGo = Instantiate(Resources.Load(prefabName, typeof(GameObject))) as GameObject;
+				if (popupGo != null)
 				{
-					retVal = uiRootGo.GetComponent<PopupWindow>();
-					dfControl uiControl = uiRootGo.GetComponent<dfControl>();
+					retVal = popupGo.GetComponent<PopupWindow>();
+					dfControl uiControl = popupGo.GetComponent<dfControl>();
 					// Adding to the root makes the pop-up follow the GUI manager's layout;
 					// BringToFront puts it above existing controls.
 					uiRoot.AddControl(uiControl);
