@@ -260,11 +260,11 @@ namespace ZenriRo
 
 				string GetHashForFile(string filename)
 				{
-						using (SHA256 SHA256 = SHA256.Create())
+						using (SHA256 sha256 = SHA256.Create())
 						{
 								using (FileStream fileStream = File.OpenRead(filename))
 								{
-										return BitConverter.ToString(SHA256.ComputeHash(fileStream)).Replace("-", string.Empty).ToLower();
+										return BitConverter.ToString(sha256.ComputeHash(fileStream)).Replace("-", string.Empty).ToLower();
 								}
 						}
 				}
