@@ -200,8 +200,7 @@ namespace ZenriRo
 				}
 			}
 
-			int pageIndex = enabledElementIndex / itemsPerPage;
-			return pageIndex;
+			return enabledElementIndex / itemsPerPage;
 		}
 
 		public void SelectFoundElement<T>(Predicate<T> elementPredicate) where T : BaseListElement
