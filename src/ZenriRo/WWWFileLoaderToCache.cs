@@ -205,8 +205,7 @@ namespace ZenriRo
 
 				string GenerateFullURLByIndex(int index)
 				{
-						var url = _filesForDownload[index].URL;
-						return url;
+						return _filesForDownload[index].URL;
 				}
 
 				bool CheckFilesIntegrity()
@@ -261,12 +260,11 @@ namespace ZenriRo
 
 				string GetHashForFile(string filename)
 				{
-						using (SHA256 SHA256 = SHA256.Create())
+						using (SHA256 sha256 = SHA256.Create())
 						{
 								using (FileStream fileStream = File.OpenRead(filename))
 								{
-										var hashString = BitConverter.ToString(SHA256.ComputeHash(fileStream)).Replace("-", string.Empty).ToLower();								
-										return hashString;
+										return BitConverter.ToString(sha256.ComputeHash(fileStream)).Replace("-", string.Empty).ToLower();
 								}
 						}
 				}
