@@ -39,7 +39,7 @@ namespace ZenriRo.MPShooter
 			switch(affectType)
 			{
 				case AffectType.Damage:
-					affect = new global::ZenriRo.MPShooter.DamageAffect();
+					affect = new DamageAffect();
 					break;
 					
 				case AffectType.Heal:
