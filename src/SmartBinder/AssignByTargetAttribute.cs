@@ -37,8 +37,8 @@ namespace SmartBinder
                 return null;
             }
 
-            Action sourceValue = null;
-            Action targetValue = null;
+            Action update = null;
+            Action remove = null;
 
             FieldInfo mfi = modelMemberInfo as FieldInfo;
             PropertyInfo mpi = modelMemberInfo as PropertyInfo;
@@ -70,19 +70,19 @@ namespace SmartBinder
             {
                 // The update action hands the view object to the model member, and the remove
                 // action clears it to null.
-                sourceValue = () => { mfi.SetValue(modelObject, targetViewObject);  };
-                targetValue = () => { mfi.SetValue(modelObject, null); };
+                update = () => { mfi.SetValue(modelObject, targetViewObject);  };
+                remove = () => { mfi.SetValue(modelObject, null); };
             }
             else
             {
-                sourceValue = () => { setValue[0] = targetViewObject; mpiSetMI.Invoke(modelObject, setValue); };
-                targetValue = () => { setValue[0] = null;     mpiSetMI.Invoke(modelObject, setValue); };
+                update = () => { setValue[0] = targetViewObject; mpiSetMI.Invoke(modelObject, setValue); };
+                remove = () => { setValue[0] = null;     mpiSetMI.Invoke(modelObject, setValue); };
             }
 
             // The owner files the returned action under the model root's list and runs it on
             // update and unbind.
             BindActionInfo info = new BindActionInfo(owner, modelObject, targetViewObject);
-            return new CustomBindAction(info, sourceValue,targetValue);
+            return new CustomBindAction(info, update,remove);
         }
     }
 }
